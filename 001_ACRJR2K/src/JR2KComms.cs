@@ -2051,7 +2051,7 @@ namespace ACR.JR2K
                                 {
 
                                     // Get path to this device
-                                    String pathName = Marshal.PtrToStringUni(new IntPtr((uint)(detailDataBuffer.ToInt32() + 4)));
+                                    String pathName = Marshal.PtrToStringUni(IntPtr.Add(detailDataBuffer, 4));
                                     Marshal.FreeHGlobal(detailDataBuffer);
 
                                     if (aa_IsFindThisPath != null)

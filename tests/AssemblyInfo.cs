@@ -1,0 +1,4 @@
+using Xunit;
+
+// One emulated logger serves every test, so they take turns.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
