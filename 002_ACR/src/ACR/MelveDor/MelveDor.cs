@@ -48,6 +48,69 @@ namespace ACR.MelveDor
 
         public Guid GUID { get { return _guid; } }
 
+        /// <summary>
+        /// Three-point calibration: targetValues are the low, mid and high temperatures, and
+        /// actualValues the raw readings measured at them. The calibrated branch of GetEngVal makes
+        /// 1/T (kelvin) linear in 1/(273.15 - Low), 1/(298.15 - Mid) and 1/(373.15 - High), so the
+        /// three readings give a 3x3 linear system; its solution is turned back into Low, Mid and
+        /// High, with which GetEngVal returns the targets.
+        /// </summary>
+        public bool CalcCalibrationValues(double[] targetValues, double[] actualValues, ref double[] calibrationValues)
+        {
+            double[,] m = new double[3, 4];
+            for (int i = 0; i < 3; i++)
+            {
+                double rawVal = Math.Min(Math.Max(actualValues[i], 1), 254);
+                double r = Math.Log(10000 * rawVal / (255 - rawVal));
+                m[i, 0] = InverseKelvin(1, 0, 0, r);
+                m[i, 1] = InverseKelvin(0, 1, 0, r);
+                m[i, 2] = InverseKelvin(0, 0, 1, r);
+                m[i, 3] = 1 / (targetValues[i] + 273.15);
+            }
+
+            // Gaussian elimination with partial pivoting.
+            for (int col = 0; col < 3; col++)
+            {
+                int pivot = col;
+                for (int row = col + 1; row < 3; row++)
+                    if (Math.Abs(m[row, col]) > Math.Abs(m[pivot, col])) pivot = row;
+                if (Math.Abs(m[pivot, col]) < 1e-300)
+                {
+                    _errMsg = "The three readings do not give a solvable calibration.";
+                    return false;
+                }
+                for (int k = 0; k < 4; k++) { double t = m[col, k]; m[col, k] = m[pivot, k]; m[pivot, k] = t; }
+                for (int row = 0; row < 3; row++)
+                {
+                    if (row == col) continue;
+                    double f = m[row, col] / m[col, col];
+                    for (int k = col; k < 4; k++) m[row, k] -= f * m[col, k];
+                }
+            }
+
+            double lowVal = m[0, 3] / m[0, 0], midVal = m[1, 3] / m[1, 1], hiVal = m[2, 3] / m[2, 2];
+            if (lowVal == 0 || midVal == 0 || hiVal == 0 || double.IsNaN(lowVal + midVal + hiVal))
+            {
+                _errMsg = "The three readings do not give a solvable calibration.";
+                return false;
+            }
+            calibrationValues = new double[] { 273.15 - 1 / lowVal, 298.15 - 1 / midVal, 373.15 - 1 / hiVal };
+            _errMsg = "";
+            return true;
+        }
+
+        /// <summary>
+        /// 1/T of the calibrated branch of GetEngVal for the reciprocal reference points
+        /// (lowVal, midVal, hiVal) at log resistance r; linear in the three.
+        /// </summary>
+        private static double InverseKelvin(double lowVal, double midVal, double hiVal, double r)
+        {
+            double value = 0.012039 * (lowVal - midVal) - 0.003679 * (lowVal - hiVal);
+            double value_ = 0.8453831 * (lowVal - midVal) - 288.5743 * value;
+            double correctionValue = lowVal - 1122.667 * value - 10.39323 * value_;
+            return (value * r * r + value_) * r + correctionValue;
+        }
+
         public double CalibrationLow { get { return _calLow; } set { _calLow = value; } }
         public double CalibrationMid { get { return _calMid; } set { _calMid = value; } }
         public double CalibrationHigh { get { return _calHigh; } set { _calHigh = value; } }
@@ -212,6 +275,11 @@ namespace ACR.MelveDor
 
         public Guid GUID { get { return _guid; } }
 
+        public bool CalcCalibrationValues(double[] targetValues, double[] actualValues, ref double[] calibrationValues)
+        {
+            throw new NotSupportedException();
+        }
+
         public double CalibrationLow { get { return _calLow; } set { _calLow = value; } }
         public double CalibrationMid { get { return _calMid; } set { _calMid = value; } }
         public double CalibrationHigh { get { return _calHigh; } set { _calHigh = value; } }
@@ -275,6 +343,11 @@ namespace ACR.MelveDor
         public double TemperatureCompensation { get; set; }
 
         public Guid GUID { get { return _guid; } }
+
+        public bool CalcCalibrationValues(double[] targetValues, double[] actualValues, ref double[] calibrationValues)
+        {
+            throw new NotSupportedException();
+        }
 
         public double CalibrationLow { get { return _calLow; } set { _calLow = value; } }
         public double CalibrationMid { get { return _calMid; } set { _calMid = value; } }
@@ -343,6 +416,11 @@ namespace ACR.MelveDor
 
         public Guid GUID => new Guid("CC11F4C8E7004a969A4E7D4CF0459AEC");
 
+        public bool CalcCalibrationValues(double[] targetValues, double[] actualValues, ref double[] calibrationValues)
+        {
+            throw new NotSupportedException();
+        }
+
         public double? MaxValid => 25;
 
         public double? MinValid => 0;
@@ -390,6 +468,11 @@ namespace ACR.MelveDor
         public double TemperatureCompensation { get; set; }
 
         public Guid GUID { get { return _guid; } }
+
+        public bool CalcCalibrationValues(double[] targetValues, double[] actualValues, ref double[] calibrationValues)
+        {
+            throw new NotSupportedException();
+        }
 
         public double CalibrationLow { get { return _calLow; } set { _calLow = value; } }
         public double CalibrationMid { get { return _calMid; } set { _calMid = value; } }
@@ -445,6 +528,11 @@ namespace ACR.MelveDor
         public double TemperatureCompensation { get; set; }
 
         public Guid GUID { get { return _guid; } }
+
+        public bool CalcCalibrationValues(double[] targetValues, double[] actualValues, ref double[] calibrationValues)
+        {
+            throw new NotSupportedException();
+        }
 
         public double CalibrationLow { get { return _calLow; } set { _calLow = value; } }
         public double CalibrationMid { get { return _calMid; } set { _calMid = value; } }
@@ -511,6 +599,11 @@ namespace ACR.MelveDor
 
         public Guid GUID => _guid;
 
+        public bool CalcCalibrationValues(double[] targetValues, double[] actualValues, ref double[] calibrationValues)
+        {
+            throw new NotSupportedException();
+        }
+
         public double? MaxValid => 5;
 
         public double? MinValid => 0;
@@ -574,6 +667,11 @@ namespace ACR.MelveDor
 
         public Guid GUID { get { return _guid; } }
 
+        public bool CalcCalibrationValues(double[] targetValues, double[] actualValues, ref double[] calibrationValues)
+        {
+            throw new NotSupportedException();
+        }
+
         public double CalibrationLow { get { return _calLow; } set { _calLow = value; } }
         public double CalibrationMid { get { return _calMid; } set { _calMid = value; } }
         public double CalibrationHigh { get { return _calHigh; } set { _calHigh = value; } }
@@ -611,6 +709,11 @@ namespace ACR.MelveDor
         public double TemperatureCompensation { get; set; }
 
         public Guid GUID { get { return _guid; } }
+
+        public bool CalcCalibrationValues(double[] targetValues, double[] actualValues, ref double[] calibrationValues)
+        {
+            throw new NotSupportedException();
+        }
 
         public double CalibrationLow { get { return _calLow; } set { _calLow = value; } }
         public double CalibrationMid { get { return _calMid; } set { _calMid = value; } }
@@ -662,6 +765,11 @@ namespace ACR.MelveDor
         public double TemperatureCompensation { get; set; }
 
         public Guid GUID { get { return _guid; } }
+
+        public bool CalcCalibrationValues(double[] targetValues, double[] actualValues, ref double[] calibrationValues)
+        {
+            throw new NotSupportedException();
+        }
 
         public double CalibrationLow { get { return _calLow; } set { _calLow = value; } }
         public double CalibrationMid { get { return _calMid; } set { _calMid = value; } }
@@ -719,6 +827,11 @@ namespace ACR.MelveDor
 
         public Guid GUID { get { return _guid; } }
 
+        public bool CalcCalibrationValues(double[] targetValues, double[] actualValues, ref double[] calibrationValues)
+        {
+            throw new NotSupportedException();
+        }
+
         public double CalibrationLow { get { return _calLow; } set { _calLow = value; } }
         public double CalibrationMid { get { return _calMid; } set { _calMid = value; } }
         public double CalibrationHigh { get { return _calHigh; } set { _calHigh = value; } }
@@ -758,6 +871,11 @@ namespace ACR.MelveDor
 
         public Guid GUID { get { return _guid; } }
 
+        public bool CalcCalibrationValues(double[] targetValues, double[] actualValues, ref double[] calibrationValues)
+        {
+            throw new NotSupportedException();
+        }
+
         public double CalibrationLow { get { return _calLow; } set { _calLow = value; } }
         public double CalibrationMid { get { return _calMid; } set { _calMid = value; } }
         public double CalibrationHigh { get { return _calHigh; } set { _calHigh = value; } }
@@ -794,6 +912,11 @@ namespace ACR.MelveDor
         public string ErrorMsg => _errMsg;
 
         public Guid GUID => new Guid("AFFE18791A204964A1781B059BE93915");
+
+        public bool CalcCalibrationValues(double[] targetValues, double[] actualValues, ref double[] calibrationValues)
+        {
+            throw new NotSupportedException();
+        }
 
         public double TemperatureCompensation { get { return _tempComp; } set { _tempComp = value; } }
 
