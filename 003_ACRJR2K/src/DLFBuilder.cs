@@ -8,7 +8,6 @@ using System.IO.Compression;
 using System.Runtime.InteropServices;
 using ACR.ACRCommon;
 using ACR.MelveDor;
-using ACR.DLFB;
 
 
 namespace ACR.JR2K

@@ -1,6 +1,5 @@
 using ACR;
 using ACR.MelveDor;
-using ACR.JR2KComms;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -29,12 +28,12 @@ namespace ACR.JR2K
         private bool zz_IsAvailable;
         private uint zz_SerialNumberUInt = 0;
         private uint zz_FirmwareInfo = 0;
-        private EErrorCodes zz_ErrorCode = EErrorCodes.NoError;
+        private EErrorCodes zz_ErrorCode = EErrorCodes.None;
         private bool zz_IsMemoryBusy = false;
         private bool zz_IsWriteProtected = false;
         private bool zz_IsAlarmingFlagged = false;
         private uint zz_NumberOfFileReadingsTaken = 0;
-        private ELoggingStates zz_LoggingState = ELoggingStates.Stopped_by_User;
+        private ELoggingStates zz_LoggingState = ELoggingStates.StoppedByUser;
         private uint zz_DelayStartSeconds = 0;
         private uint zz_DelayStartSecondsREDUX = 0;
         private uint zz_DelayStartMinutes = 0;
@@ -296,10 +295,10 @@ namespace ACR.JR2K
             SpecificAddressResponse1i = 255;
             SpecificAddressResponse2i = 255;
             SpecificAddressResponse3i = 255;
-            SetSettingsAResponse = EBasicResponseCodes.Do_not_Reply;
-            SetSettingsBResponse = EBasicResponseCodes.Do_not_Reply;
-            SetChannelTitleResponse = EBasicResponseCodes.Do_not_Reply;
-            SetRTCResponse = EBasicResponseCodes.Do_not_Reply;
+            SetSettingsAResponse = EBasicResponseCodes.Uninit;
+            SetSettingsBResponse = EBasicResponseCodes.Uninit;
+            SetChannelTitleResponse = EBasicResponseCodes.Uninit;
+            SetRTCResponse = EBasicResponseCodes.Uninit;
         }
         #endregion
         #region PROPERTIES
@@ -765,7 +764,7 @@ namespace ACR.JR2K
         {
             get
             {
-                if (LoggingState == ELoggingStates.Delayed_Start)
+                if (LoggingState == ELoggingStates.DelayedStart)
                 {
                     return DelayStartTime;
                 }
@@ -774,7 +773,7 @@ namespace ACR.JR2K
                 // uint.MaxValue. At normal sizes, 120 readings at 60 s places the start two hours
                 // before now.
                 long elapsedSeconds = (long)NumberOfFileReadingsTaken * (long)SampleRate;
-                if (LoggingState == ELoggingStates.Stopped_Full_Memory)
+                if (LoggingState == ELoggingStates.StoppedFull)
                 {
                     // For a logger stopped because its memory is full, SecondsOfDormancy is also
                     // counted back from now.
@@ -1052,17 +1051,17 @@ namespace ACR.JR2K
             //This is how we provide the string values to the GUI
             switch (state)
             {
-                case ELoggingStates.Stopped_by_User:
+                case ELoggingStates.StoppedByUser:
                     return "Stopped by User";
-                case ELoggingStates.Stopped_Full_Memory:
+                case ELoggingStates.StoppedFull:
                     return "Stopped (Full)";
                 case ELoggingStates.Logging:
                     return "Logging";
-                case ELoggingStates.Stopped_Logger_Error:
+                case ELoggingStates.Error:
                     // Includes the error code name. For example, an unset code gives "Stopped
                     // (Error:NoError)".
                     return "Stopped (Error:" + zz_ErrorCode.ToString() + ")";
-                case ELoggingStates.Delayed_Start:
+                case ELoggingStates.DelayedStart:
                     return "Delayed Start";
                 default:
                     return "Unknown";
@@ -1923,10 +1922,10 @@ namespace ACR.JR2K
         private byte zz_SpecificAddressResponse1i = 255;
         private byte zz_SpecificAddressResponse2i = 255;
         private byte zz_SpecificAddressResponse3i = 255;
-        private EBasicResponseCodes zz_SetSettingsAResponse = EBasicResponseCodes.Do_not_Reply;
-        private EBasicResponseCodes zz_SetSettingsBResponse = EBasicResponseCodes.Do_not_Reply;
-        private EBasicResponseCodes zz_SetChannelTitleResponse = EBasicResponseCodes.Do_not_Reply;
-        private EBasicResponseCodes zz_SetRTCResponse = EBasicResponseCodes.Do_not_Reply;
+        private EBasicResponseCodes zz_SetSettingsAResponse = EBasicResponseCodes.Uninit;
+        private EBasicResponseCodes zz_SetSettingsBResponse = EBasicResponseCodes.Uninit;
+        private EBasicResponseCodes zz_SetChannelTitleResponse = EBasicResponseCodes.Uninit;
+        private EBasicResponseCodes zz_SetRTCResponse = EBasicResponseCodes.Uninit;
         public byte SpecificAddressResponse0i
         {
             get { return zz_SpecificAddressResponse0i; }
@@ -2380,19 +2379,19 @@ namespace ACR.JR2K
                 // Each Parse call reads what the preceding GET left in LoggerComms, so each one
                 // must run before the next command is sent. The chain stops at the first failed
                 // GET and later groups keep their previous values.
-                if (LoggerComms.SetSettingsBuffer(JR2KCommsEnums.EHidCommand.GET_PRIME_SETTINGS))
+                if (LoggerComms.SetSettingsBuffer(EHidCommand.ReadPrimeSettings))
                 {
                     ParsePrimeSettings();
-                    if (LoggerComms.SetSettingsBuffer(JR2KCommsEnums.EHidCommand.GET_SETTINGS_A))
+                    if (LoggerComms.SetSettingsBuffer(EHidCommand.ReadSettingsA))
                     {
                         ParseSettingsA();
-                        if (LoggerComms.SetSettingsBuffer(JR2KCommsEnums.EHidCommand.GET_SETTINGS_B))
+                        if (LoggerComms.SetSettingsBuffer(EHidCommand.ReadSettingsB))
                         {
                             ParseSettingsB();
-                            if (LoggerComms.SetSettingsBuffer(JR2KCommsEnums.EHidCommand.GET_CHANNEL_TITLE))
+                            if (LoggerComms.SetSettingsBuffer(EHidCommand.ReadChannelTitle))
                             {
                                 ParseChannelTitle();
-                                if (LoggerComms.SetSettingsBuffer(JR2KCommsEnums.EHidCommand.GET_RTCLOCK_SETTINGS))
+                                if (LoggerComms.SetSettingsBuffer(EHidCommand.ReadClockSettings))
                                 {
                                     ParseRTCDateTime();
                                     if (!IsEditSetupMode)
@@ -2462,19 +2461,19 @@ namespace ACR.JR2K
                 //Store the data currently in the LoggerComms. This allows us to call multiple gets
                 //without damaging the variable for later use.
                 LoggerComms.StoreCurrentSettings();
-                if (LoggerComms.SetSettingsBuffer(JR2KCommsEnums.EHidCommand.GET_PRIME_SETTINGS))
+                if (LoggerComms.SetSettingsBuffer(EHidCommand.ReadPrimeSettings))
                 {
                     if (ValidatePrimeSettings())
                     {
-                        if (LoggerComms.SetSettingsBuffer(JR2KCommsEnums.EHidCommand.GET_SETTINGS_A))
+                        if (LoggerComms.SetSettingsBuffer(EHidCommand.ReadSettingsA))
                         {
                             if (ValidateSettingsA())
                             {
-                                if (LoggerComms.SetSettingsBuffer(JR2KCommsEnums.EHidCommand.GET_SETTINGS_B))
+                                if (LoggerComms.SetSettingsBuffer(EHidCommand.ReadSettingsB))
                                 {
                                     if (ValidateSettingsB())
                                     {
-                                        if (LoggerComms.SetSettingsBuffer(JR2KCommsEnums.EHidCommand.GET_CHANNEL_TITLE))
+                                        if (LoggerComms.SetSettingsBuffer(EHidCommand.ReadChannelTitle))
                                         {
                                             if (ValidateChannelTitle())
                                             {
@@ -2536,10 +2535,10 @@ namespace ACR.JR2K
                 // After the clear, prime settings are read again so IsAlarmingFlagged and the
                 // cancel-button properties reflect the device. The method returns false if either
                 // command fails, even when the clear itself went through.
-                if (LoggerComms.SetSettingsBuffer(JR2KCommsEnums.EHidCommand.CLEAR_LATCHED_ALARM))
+                if (LoggerComms.SetSettingsBuffer(EHidCommand.ClearLatchedAlarm))
                 {
                     //Success. Re-contact the Logger, retrieve primesettings
-                    if (LoggerComms.SetSettingsBuffer(JR2KCommsEnums.EHidCommand.GET_PRIME_SETTINGS))
+                    if (LoggerComms.SetSettingsBuffer(EHidCommand.ReadPrimeSettings))
                     {
                         ParsePrimeSettings();
                         returnValue = true;

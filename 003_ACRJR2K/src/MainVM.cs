@@ -1,5 +1,3 @@
-using ACR.JR2K.JR2KComms;
-using ACRCommon;
 using System;
 using System.ComponentModel;
 using System.Collections.Generic;
@@ -348,44 +346,44 @@ namespace ACR.JR2K
         public void ContactLogger_CanExecute(object sender, CanExecuteRoutedEventArgs e) { e.CanExecute = false; }
         public void ContactLogger_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            this.GetStatus(this.SelectedLoggerViewModel, EHidCommand.PrimeSettings);
+            this.GetStatus(this.SelectedLoggerViewModel, EHidCommand.ReadPrimeSettings);
         }
 
 
         public void GetPrimeSettings_CanExecute(object sender, CanExecuteRoutedEventArgs e) { e.CanExecute =  false; }
         public void GetPrimeSettings_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            GetStatus(this.SelectedLoggerViewModel, EHidCommand.PrimeSettings);
+            GetStatus(this.SelectedLoggerViewModel, EHidCommand.ReadPrimeSettings);
         }
 
         public void GetSettingsA_CanExecute(object sender, CanExecuteRoutedEventArgs e) { e.CanExecute = false; }
         public void GetSettingsA_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            GetStatus(this.SelectedLoggerViewModel, EHidCommand.SettingsA);
+            GetStatus(this.SelectedLoggerViewModel, EHidCommand.ReadSettingsA);
         }
         
         public void GetSettingsB_CanExecute(object sender, CanExecuteRoutedEventArgs e) { e.CanExecute = false; }
         public void GetSettingsB_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            GetStatus(this.SelectedLoggerViewModel, EHidCommand.SettingsB);
+            GetStatus(this.SelectedLoggerViewModel, EHidCommand.ReadSettingsB);
         }
 
         public void GetChannelTitle_CanExecute(object sender, CanExecuteRoutedEventArgs e) { e.CanExecute = false; }
         public void GetChannelTitle_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            GetStatus(this.SelectedLoggerViewModel, EHidCommand.ChannelTitle);
+            GetStatus(this.SelectedLoggerViewModel, EHidCommand.ReadChannelTitle);
         }
 
         public void GetClockSettings_CanExecute(object sender, CanExecuteRoutedEventArgs e) { e.CanExecute = false; }
         public void GetClockSettings_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            GetStatus(this.SelectedLoggerViewModel, EHidCommand.RealtimeClockSettings);
+            GetStatus(this.SelectedLoggerViewModel, EHidCommand.ReadClockSettings);
         }
 
         public void GetSpecificAddress_CanExecute(object sender, CanExecuteRoutedEventArgs e) { e.CanExecute = false; }
         public void GetSpecificAddress_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            GetStatus(this.SelectedLoggerViewModel, EHidCommand.SpecificAddress);
+            GetStatus(this.SelectedLoggerViewModel, EHidCommand.ReadSpecificAddress);
         }
 
         public void StartStopLogger_CanExecute(object sender, CanExecuteRoutedEventArgs e) { e.CanExecute = false; }
@@ -498,7 +496,7 @@ namespace ACR.JR2K
                             // triggers a read.
                             if ((curNew + DateTime.Now.Second) % 5 == 0)
                             {
-                                GetStatus(thisLVM, EHidCommand.PrimeSettings);
+                                GetStatus(thisLVM, EHidCommand.ReadPrimeSettings);
                             }
                             break;
                         }
@@ -634,42 +632,42 @@ namespace ACR.JR2K
             Boolean t_WasDataReceived = false;
             switch (aa_HidCommand)
             {
-                case EHidCommand.PrimeSettings:
+                case EHidCommand.ReadPrimeSettings:
                     if (aa_LoggerVM.LoggerComms.SetSettingsBuffer(aa_HidCommand))
                     {
                         t_WasDataReceived = true;
                         aa_LoggerVM.ParsePrimeSettings();
                     }
                     break;
-                case EHidCommand.SettingsA:
+                case EHidCommand.ReadSettingsA:
                     if (aa_LoggerVM.LoggerComms.SetSettingsBuffer(aa_HidCommand))
                     {
                         t_WasDataReceived = true;
                         aa_LoggerVM.ParseSettingsA();
                     }
                     break;
-                case EHidCommand.SettingsB:
+                case EHidCommand.ReadSettingsB:
                     if (aa_LoggerVM.LoggerComms.SetSettingsBuffer(aa_HidCommand))
                     {
                         t_WasDataReceived = true;
                         aa_LoggerVM.ParseSettingsB();
                     }
                     break;
-                case EHidCommand.ChannelTitle:
+                case EHidCommand.ReadChannelTitle:
                     if (aa_LoggerVM.LoggerComms.SetSettingsBuffer(aa_HidCommand))
                     {
                         t_WasDataReceived = true;
                         aa_LoggerVM.ParseChannelTitle();
                     }
                     break;
-                case EHidCommand.RealtimeClockSettings:
+                case EHidCommand.ReadClockSettings:
                     if (aa_LoggerVM.LoggerComms.SetSettingsBuffer(aa_HidCommand))
                     {
                         t_WasDataReceived = true;
                         aa_LoggerVM.ParseRTCDateTime();
                     }
                     break;
-                case EHidCommand.SpecificAddress:
+                case EHidCommand.ReadSpecificAddress:
                     // SpecificAddress reads from the memory selector and start address stored on
                     // the LoggerVM, not from the settings buffer.
                     if (aa_LoggerVM.LoggerComms.SetSpecificAddressResponse(aa_LoggerVM.IsReadSpecificFromExternal, aa_LoggerVM.ReadSpecificAddressStart))
@@ -682,21 +680,21 @@ namespace ACR.JR2K
                     // Reset first so values from an earlier read never mix with a partial new
                     // read.
                     aa_LoggerVM.ResetAllNonConnectionVariables();
-                    if (aa_LoggerVM.LoggerComms.SetSettingsBuffer(EHidCommand.PrimeSettings))
+                    if (aa_LoggerVM.LoggerComms.SetSettingsBuffer(EHidCommand.ReadPrimeSettings))
                     {
                         t_WasDataReceived = true;
                         aa_LoggerVM.ParsePrimeSettings();
 
-                        aa_LoggerVM.LoggerComms.SetSettingsBuffer(EHidCommand.SettingsA);
+                        aa_LoggerVM.LoggerComms.SetSettingsBuffer(EHidCommand.ReadSettingsA);
                         aa_LoggerVM.ParseSettingsA();
 
-                        aa_LoggerVM.LoggerComms.SetSettingsBuffer(EHidCommand.SettingsB);
+                        aa_LoggerVM.LoggerComms.SetSettingsBuffer(EHidCommand.ReadSettingsB);
                         aa_LoggerVM.ParseSettingsB();
 
-                        aa_LoggerVM.LoggerComms.SetSettingsBuffer(EHidCommand.ChannelTitle);
+                        aa_LoggerVM.LoggerComms.SetSettingsBuffer(EHidCommand.ReadChannelTitle);
                         aa_LoggerVM.ParseChannelTitle();
 
-                        aa_LoggerVM.LoggerComms.SetSettingsBuffer(EHidCommand.RealtimeClockSettings);
+                        aa_LoggerVM.LoggerComms.SetSettingsBuffer(EHidCommand.ReadClockSettings);
                         aa_LoggerVM.ParseRTCDateTime();
                     }
                     break;
@@ -928,7 +926,7 @@ namespace ACR.JR2K
                     aa_LoggerVM.DelayStart = 0;  // Start Immediately  (must start immediately because if we don't then it could be started later and go past start time
                 }
             }
-            if(aa_LoggerVM.LoggingState != ELoggingStates.NOTLOGGING)
+            if(aa_LoggerVM.LoggingState != ELoggingStates.StoppedByUser)
             {
                 success = aa_LoggerVM.LoggerComms.SetStartStopLogger(false);
             }
@@ -982,7 +980,7 @@ namespace ACR.JR2K
                                 // start command failed.
                                 if (t_IsUsingDelay)
                                 {
-                                    aa_LoggerVM.LoggingState = ELoggingStates.DELAYSTART;
+                                    aa_LoggerVM.LoggingState = ELoggingStates.DelayedStart;
                                 }
                             }
                             else
@@ -1043,7 +1041,7 @@ namespace ACR.JR2K
             Boolean success = false;
             String t_T = "StartStop";
             // Only LOGGING counts as running, so DELAYSTART or any other state sends a start.
-            if ((aa_LoggerVM.LoggingState == ELoggingStates.LOGGING))
+            if ((aa_LoggerVM.LoggingState == ELoggingStates.Logging))
             {
                 t_T = "Stop ";
                 success = aa_LoggerVM.LoggerComms.SetStartStopLogger(false);
@@ -1080,7 +1078,7 @@ namespace ACR.JR2K
             // sent only on failure, and it is marked Unconfirmed.
             Boolean success = true;
             String t_T = "Stop ";
-            if ((aa_LoggerVM.LoggingState == ELoggingStates.LOGGING))
+            if ((aa_LoggerVM.LoggingState == ELoggingStates.Logging))
             {
                 t_T = "Stop ";
                 success = aa_LoggerVM.LoggerComms.SetStartStopLogger(false);
@@ -1114,7 +1112,7 @@ namespace ACR.JR2K
             // is marked Unconfirmed.
             Boolean success = true;
             String t_T = "Start ";
-            if ((aa_LoggerVM.LoggingState != ELoggingStates.LOGGING))
+            if ((aa_LoggerVM.LoggingState != ELoggingStates.Logging))
             {
                 t_T = "Start ";
                 success = aa_LoggerVM.LoggerComms.SetStartStopLogger(true);

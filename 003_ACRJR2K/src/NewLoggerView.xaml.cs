@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using COMMON;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Controls.DataVisualization.Charting;
@@ -377,7 +376,7 @@ namespace ACR.JR2K
                     TimeSpan spanToEnd = new TimeSpan(hh, mm, ss);
                     // While running, the end is measured from the delayed start time. In any other
                     // state it is measured from vm.StartTime.
-                    if (vm.LoggingState == ELoggingStates.RUNNING)
+                    if (vm.LoggingState == ELoggingStates.DelayedStart)
                     {
                         DateTime dtEnd = vm.DelayStartTime + spanToEnd;
                         // The end time is kept in Tag so ReformatEndDateText can render it again
@@ -469,13 +468,13 @@ namespace ACR.JR2K
 
             switch (vm.LoggingState)
             {
-                case ELoggingStates.RUNNING:
+                case ELoggingStates.DelayedStart:
                     {
                         this.dtpStartText.Text = formattedtime;
                     }
                     break;
 
-                case ELoggingStates.SETTING_RUN_PARAMETERS:
+                case ELoggingStates.Logging:
                     {
                         if (isWaitingMode)
                         {
@@ -488,9 +487,9 @@ namespace ACR.JR2K
                     }
                     break;
 
-                case ELoggingStates.NOT_READY:
-                case ELoggingStates.HALTED:
-                case ELoggingStates.READY:
+                case ELoggingStates.Error:
+                case ELoggingStates.StoppedFull:
+                case ELoggingStates.StoppedByUser:
                     {
                         if (isWaitingMode)
                         {                            

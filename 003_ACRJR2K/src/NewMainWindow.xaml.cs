@@ -105,7 +105,7 @@ namespace ACR.JR2K
 						break;
 				}
 			}
-			if (msg == (int)Win.WM.COPYDATA) {
+			if (msg == Win.WM_COPYDATA) {
 				try {
 					// lpData comes out as a string through the COPYDATASTRUCT marshalling. Only
 					// messages whose dwData is 58 are treated as a file path to open.

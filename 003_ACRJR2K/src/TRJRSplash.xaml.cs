@@ -1,6 +1,3 @@
-using ACR.JR2K.JR2KComms;
-using ChartingTemperature;
-using EquationLibrary;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -292,7 +289,7 @@ namespace ACR.JR2K
                         // and the alarm text stays hidden.
                         if (SelectedLogger.IsAlarmingFlagged)
                         {
-                            if (SelectedLogger.LoggingState != ELoggingStates.Logger_Terminated)
+                            if (SelectedLogger.LoggingState != ELoggingStates.StoppedByUser)
                             {
                                 newLoggerState = 3;
                                 txtAlarmActive.Visibility = Visibility.Visible;
@@ -300,11 +297,11 @@ namespace ACR.JR2K
                         }
                         else
                         {
-                            if (SelectedLogger.LoggingState == ELoggingStates.Logging_Enabled)
+                            if (SelectedLogger.LoggingState == ELoggingStates.Logging)
                             {
                                 newLoggerState = 2;
                             }
-                            else if (SelectedLogger.LoggingState == ELoggingStates.LoggingPending)
+                            else if (SelectedLogger.LoggingState == ELoggingStates.DelayedStart)
                             {
                                 newLoggerState = 1;
                             }
