@@ -86,6 +86,12 @@ namespace ACR.JR2K
                     this.Resources.Remove("TitleBarColor");
                     // Stored as a Color, not a brush like the others.
                     this.Resources.Add("TitleBarColor", c);
+                    // The window reads the title-bar colour as these two brushes, built as the
+                    // Options dialog builds them.
+                    this.Resources["TitleBarBackground"] = new SolidColorBrush(c);
+                    this.Resources["ACRTitleBarBrush"] = new LinearGradientBrush(new GradientStopCollection {
+                        new GradientStop(c, 0.0), new GradientStop(Colors.White, 0.5), new GradientStop(c, 1.0) },
+                        new System.Windows.Point(0, 0.5), new System.Windows.Point(1, 0.5));
 
                     MainForm.Show();
                 }

@@ -316,7 +316,7 @@ namespace ACR.JR2K
                         {
                             UpdateEndTime();
                         }
-                        else if (e.PropertyName == "isStopWhenFullMode")
+                        else if (e.PropertyName == "IsStopWhenFullMode")
                         {
                             UpdateEndTime();
                         }

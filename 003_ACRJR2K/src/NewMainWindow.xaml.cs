@@ -408,7 +408,7 @@ namespace ACR.JR2K
 
 		private void HelpButton_Click(object sender, RoutedEventArgs e)
 		{
-			System.Diagnostics.Process.Start("www.vendor.example/product/JR-2000");
+			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("www.vendor.example/product/JR-2000") { UseShellExecute = true });
 		}
 
 		private void TitleBlock_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -1556,6 +1556,7 @@ namespace ACR.JR2K
 					index = 0;
 				}
 				LoggerVM lvm = (LoggerVM)LoggerViewModelsListBox.Items[index];
+				((MainVM)this.DataContext).SelectedLoggerViewModel = lvm;
 				lvm.SendClearLogger();
 			}
 		}
@@ -1629,6 +1630,7 @@ namespace ACR.JR2K
 					if (ACRDialog.ShowMessage("Settings have Changed!", "Do you wish to save changed settings to logger?",
 													Application.Current.Resources["DialogBackground"] as SolidColorBrush)) {
 						propEditMode = false;
+						((MainVM)this.DataContext).SelectedLoggerViewModel = lvm;
 						lvm.SendClearLogger(); // causes logger setttings to be restored upon done
 					}
 				}

@@ -66,6 +66,14 @@ namespace ACR.JR2K
         }
 
         /// <summary>
+        /// The logger the wizard's status and inputs are bound to.
+        /// </summary>
+        public LoggerVM LoggerViewModel
+        {
+            get { return _lvm; }
+        }
+
+        /// <summary>
         /// Constructor
         /// </summary>
         public TRJRSplash()
@@ -481,6 +489,7 @@ namespace ACR.JR2K
             {
                 case 1:
                     _lvm = (LoggerVM)lbxLoggers.SelectedItem;
+                    OnPropertyChanged("LoggerViewModel");
                     break;
                 case 2:
                     ((MainVM)DataContext).SelectedLoggerViewModel = _lvm;

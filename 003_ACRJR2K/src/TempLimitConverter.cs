@@ -6,8 +6,9 @@ using System.Windows.Data;
 namespace ACR.JR2K
 {
     /// <summary>
-    /// An alarm limit in °C shown as a number in the display unit of TempConverter (no unit
-    /// symbol, so it can be edited), and typed text taken back to °C.
+    /// An alarm limit, already in the display unit, as editable text in TempConverter's numerical
+    /// format (no unit symbol), and typed text back to a number. Text that is not a number
+    /// leaves the limit as it was.
     /// </summary>
     public class TempLimitConverter : IValueConverter
     {
@@ -15,8 +16,7 @@ namespace ACR.JR2K
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            double shown = TempConverter.Convert(System.Convert.ToDouble(value, culture));
-            return shown.ToString(TempConverter.NumericalFormat, culture);
+            return value == null ? "" : System.Convert.ToDouble(value, culture).ToString(TempConverter.NumericalFormat, culture);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -26,7 +26,7 @@ namespace ACR.JR2K
             {
                 return DependencyProperty.UnsetValue;
             }
-            return TempConverter.ConvertBack(typed, targetType, parameter, culture);
+            return typed;
         }
     }
 }
