@@ -180,7 +180,7 @@ namespace ACR.JR2K
         }
 
         private static char[] _nullequfn = new char[8];
-        private string zz_EquFile = _nullequfn.ToString();
+        private string zz_EquFile = new string(_nullequfn);
         /// <summary>
         /// String containing the name of the EQU file from which the equation came
         /// </summary>

@@ -1199,8 +1199,9 @@ namespace ACR.JR2K
                 
 
                 dlfb.GraphTitle = this.MainGraphTitle;
-                // DLF zoom positions are 1-based. LoadFromDLF subtracts the 1 again.
-                dlfb.ZoomPos = this.ZoomPos + 1;
+                // ZoomPos is zero-based; DLFBuilder stores it 1-based and LoadFromDLF subtracts
+                // the 1 again.
+                dlfb.ZoomPos = this.ZoomPos;
                 dlfb.ZoomCount = this.ZoomCount;
                 dlfb.MaxValue = this.MaxValue;
                 dlfb.MinValue = this.MinValue;

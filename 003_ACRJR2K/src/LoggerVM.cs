@@ -118,10 +118,11 @@ namespace ACR.JR2K
             get
             {
                 double firmwareVersion;
-                // The version string is parsed with the current culture. The reset value "0.0" and
-                // any unparseable string both count as 0.4 and give 2048 readings per block. A
-                // version above 0.4, such as "0.5", gives 2000.
-                if (!double.TryParse(zz_FirmwareVersion, out firmwareVersion))
+                // The version string ("0.5") always has a point, so it is parsed with the
+                // invariant culture. The reset value "0.0" and any unparseable string both count
+                // as 0.4 and give 2048 readings per block. A version above 0.4, such as "0.5",
+                // gives 2000.
+                if (!double.TryParse(zz_FirmwareVersion, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out firmwareVersion))
                 {
                     firmwareVersion = .4;
                 }
@@ -2121,7 +2122,7 @@ namespace ACR.JR2K
             //Accumulate 20 points up to a max of 50,000:
             if (_realtimeCollection.Count > this.RTPointsToShow)
             {
-                for (int ctr = 0; ctr < _realtimeCollection.Count - this.RTPointsToShow; ctr++)
+                while (_realtimeCollection.Count > this.RTPointsToShow)
                 {
                     _realtimeCollection.RemoveAt(0);
                 }
@@ -2697,7 +2698,9 @@ namespace ACR.JR2K
                     {
                         if (LoggerComms.GetIsStopWhenFullMode() == this.IsStopWhenFullMode)
                         {
-                            if (LoggerComms.GetIsApplySpotsToThresholds() == this.IsApplySpotsToThresholds)
+                            // SetSettingsA sends apply-spots equal to spot readings, so that is what
+                            // the logger reads back.
+                            if (LoggerComms.GetIsApplySpotsToThresholds() == this.IsSpotReadings)
                             {
                                 if (LoggerComms.GetIsAlarmLatched() == this.IsAlarmLatched)
                                 {

@@ -759,10 +759,9 @@ namespace ACR.JR2K
                     }
                     else
                     {
-                        // Spans of 5 s or less take the interval from the millisecond component of
-                        // the span only (0–999).
+                        // Spans of 5 s or less are split into five intervals of milliseconds.
                         newType = DateTimeIntervalType.Milliseconds;
-                        newInterval = Math.Truncate((double)ts.Milliseconds / 5);
+                        newInterval = Math.Truncate(ts.TotalMilliseconds / 5);
                     }
                 }
 

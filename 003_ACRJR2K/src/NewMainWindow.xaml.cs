@@ -335,6 +335,7 @@ namespace ACR.JR2K
 						if (index >= this.LoggerViewModelsListBox.Items.Count) {
 							index = this.LoggerViewModelsListBox.Items.Count - 1;
 						}
+						this._lastValidLoggerIndex = index;
 						LoggerVM lvm = (LoggerVM)this.LoggerViewModelsListBox.Items[index];
 						// Download is offered only when the logger holds more than 2 readings.
 						btnDownload.IsEnabled = lvm.NumberOfFileReadingsTaken > 2;
@@ -901,6 +902,8 @@ namespace ACR.JR2K
 					ListBoxItem lbi = (ListBoxItem)this.GraphViewModelsListBox.ItemContainerGenerator.ContainerFromIndex(index);
 					// Removing from the view model collection updates both bound list boxes.
 					aVM.GraphViewModels.RemoveAt(index);
+					// The stored index must stay inside the shorter list (-1 once it is empty).
+					_lastValidGraphIndex = Math.Min(index, aVM.GraphViewModels.Count - 1);
 				}
 				e.Handled = true;
 			}

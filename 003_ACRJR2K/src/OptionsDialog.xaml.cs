@@ -61,7 +61,7 @@ namespace ACR.JR2K
             Points2Plot = this.updownPoints2Plot.Value;
             RealtimeInterval = this.updownRefreshInterval.Value;
             Is24Hour = this.chkTimeUnits.IsChecked == true;
-            TempUnits = (this.chkTempUnits.IsChecked == true) ? 1 : 0;
+            TempUnits = (this.chkTempUnits.IsChecked == true) ? 0 : 1;
             ShowCalibration = this.chkShowCalibration.IsChecked == true;
             ShowCalibrationWizard = this.chkShowCalibrationWizard.IsChecked == true;
             ShowSplash = this.chkShowSplash.IsChecked == true;
@@ -128,7 +128,7 @@ namespace ACR.JR2K
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            this.chkTempUnits.IsChecked = (TempUnits == 1);
+            this.chkTempUnits.IsChecked = (TempUnits == 0);
             this.chkTimeUnits.IsChecked = Is24Hour;
             // Refresh is limited to 5–300 seconds and plotted points to 10–1000.
             this.updownRefreshInterval.MinValue = 5;
