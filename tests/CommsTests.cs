@@ -61,7 +61,7 @@ namespace JR2K.Tests
             Assert.NotEqual(0u, comms.GetSerialNumberUInt());
             Assert.Equal("0.5", comms.GetFirmwareVersion());
             Assert.True(comms.GetCalibrationDateTime().Year > 2000);
-            Assert.InRange(comms.GetADCRaw(), (ushort)1, (ushort)65534);
+            Assert.InRange(comms.GetADCRaw(), (ushort)1, (ushort)254);
             Assert.InRange(comms.GetSWFBlocks(), (ushort)1, (ushort)50);
             Assert.NotEqual(new DateTime(2000, 1, 1), comms.GetRTCDateTime());
         }

@@ -63,8 +63,9 @@ static void put_bcd_time(uint8_t *p, int64_t t, int with_weekday) {
     *p = bcd(tm.tm_sec);
 }
 
-/* The sensor: a slowly varying room temperature as a raw ADC reading. */
-static uint16_t adc_now(void) { return (uint16_t)(30000 + (now() % 60) * 10); }
+/* The sensor: a room temperature drifting by a count or two, as a raw reading on the thermistor
+ * divider's 0..255 scale that the ET-016 equation converts (127 is about 25 degrees C). */
+static uint16_t adc_now(void) { return (uint16_t)(126 + (now() % 60) / 20); }
 
 static void check_alarms(uint16_t raw) {
     uint16_t opts = u16(settings_a + 2);

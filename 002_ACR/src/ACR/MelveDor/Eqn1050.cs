@@ -54,7 +54,7 @@ namespace ACR.MelveDor
 
             //Ambient Temp(Celsius), compensation voltage values for respective ambient temps in Type J.
             double[] ambTemps = new double[] { -61.97015D, -51.28938D, -40.76648D, -30.39087D, -20.15247D, -10.04156D, -0.04886825D, 9.83448D, 19.61697D, 29.30669D, 38.91135D, 48.43827D, 57.89444D, 67.28645D, 76.62056D, 85.90267D, 95.13837D, 104.3329D };
-            //poly coefficients taken in ascending power.{coeff of deg 0, coeff of deg 1, ..}
+            //poly coefficients taken highest power first, as ACREquation.EvalPolynomial reads them.
             double[] temp_conv_poly = new double[] { 2.018441314E+09, -2.649175314E+08, 11569199.78D, -218614.5353D, 19873.14503D, -0.048868252D };
 
             try

@@ -58,7 +58,7 @@ namespace ACR.MelveDor
             double[] ambTemps = new double[] { -71.7667D, -59.80666D, -47.84179D, -35.8625D, -23.86141D, -11.83299D, 0.2265846D, 12.31967D, 24.44732D, 36.60948D, 48.80512D, 61.03241D, 73.28887D, 85.57146D, 97.87669D, 110.2008D, 122.5398D, 134.8895D };
 
 
-            //Coefficients rewritten in ascending order of power, to correspond to EvalPolynomial
+            //Coefficients rewritten highest power first, to correspond to EvalPolynomial
             double[] temp_conv_poly = new double[] { -6.33708E13, 1.3869E13, -1.18452E+12, 4.83506E10, -8.609639149E08, 2210340.682, 67233.4248, 24152.109, 0.226584602 };
        
 
