@@ -865,6 +865,8 @@ namespace ACR.JR2K
                             // from _start + 120 s to that + 540 s.
                             ZoomStart = _start.AddSeconds((dlfb.dlfGraph.ZoomHPos - 1) * dlfloggerdata.SampleInterval.TotalSeconds);
                             ZoomEnd = ZoomStart.AddSeconds((dlfb.dlfGraph.ZoomPoints - 1) * dlfloggerdata.SampleInterval.TotalSeconds);
+                            ZoomPos = dlfb.dlfGraph.ZoomHPos - 1;
+                            ZoomCount = dlfb.dlfGraph.ZoomPoints;
                             graphdata.GraphLoggerObjects.Add(lgr);
                         }
                         GraphFileObjects.Add(graphdata);

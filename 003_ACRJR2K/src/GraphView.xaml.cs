@@ -212,6 +212,9 @@ namespace ACR.JR2K
             _dragRect.Height = PlotArea.Height;
             GraphCanvas.Children.Add(_dragRect);
             GraphCanvas.CaptureMouse();
+            // The ListBox takes the capture back, so the release may land anywhere: the window
+            // sees it first wherever it lands.
+            Window.GetWindow(this).PreviewMouseLeftButtonUp += GraphCanvas_MouseLeftButtonUp;
         }
 
         private void GraphCanvas_MouseMove(object sender, MouseEventArgs e)
@@ -226,6 +229,7 @@ namespace ACR.JR2K
         private void GraphCanvas_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             if (_dragStart == null) return;
+            ((Window)sender).PreviewMouseLeftButtonUp -= GraphCanvas_MouseLeftButtonUp;
             GraphCanvas.ReleaseMouseCapture();
             double x0 = _dragStart.Value.X, x1 = e.GetPosition(GraphCanvas).X;
             _dragStart = null;
@@ -320,20 +324,16 @@ namespace ACR.JR2K
                 AddText(label as string ?? t.ToLocalTime().ToString(), Math.Min(x - 40, GraphCanvas.ActualWidth - 140), plot.Bottom + 4 + (i % 2) * 16, Brushes.Black);
             }
 
-            // One polyline per unbroken run: a NaN reading or a step of more than twice the usual
-            // interval leaves a gap.
+            // One polyline per unbroken run: a NaN reading leaves a gap.
             int index = 0;
             foreach (var line in lines)
             {
                 Brush brush = LineBrushes[index % LineBrushes.Length];
                 List<KeyValuePair<DateTime, double>> pts = line.Value;
-                long step = pts.Count > 1 ? (pts[pts.Count - 1].Key - pts[0].Key).Ticks / (pts.Count - 1) : 0;
                 Polyline poly = null;
                 for (int i = 0; i < pts.Count; i++)
                 {
-                    bool gap = i > 0 && step > 0 && (pts[i].Key - pts[i - 1].Key).Ticks > 2 * step;
-                    if (double.IsNaN(pts[i].Value) || gap) poly = null;
-                    if (double.IsNaN(pts[i].Value)) continue;
+                    if (double.IsNaN(pts[i].Value)) { poly = null; continue; }
                     if (poly == null)
                     {
                         poly = new Polyline { Stroke = brush, StrokeThickness = 1.5 };

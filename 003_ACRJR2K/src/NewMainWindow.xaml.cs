@@ -904,6 +904,11 @@ namespace ACR.JR2K
 					aVM.GraphViewModels.RemoveAt(index);
 					// The stored index must stay inside the shorter list (-1 once it is empty).
 					_lastValidGraphIndex = Math.Min(index, aVM.GraphViewModels.Count - 1);
+					// The graph now at that index becomes the current one (Print and Undo use it).
+					if (_lastValidGraphIndex >= 0) {
+						GraphViewModelsListBox.SelectedIndex = _lastValidGraphIndex;
+						GraphViewModelsListBox.ScrollIntoView(GraphViewModelsListBox.SelectedItem);
+					}
 				}
 				e.Handled = true;
 			}
@@ -1896,6 +1901,9 @@ namespace ACR.JR2K
 		{
 			if (this.GraphViewModelsImageListBox.SelectedIndex != -1) {
 				this._lastValidGraphIndex = this.GraphViewModelsImageListBox.SelectedIndex;
+				// Show the clicked graph, so that Print and Undo act on it as Save and Close do.
+				this.GraphViewModelsListBox.SelectedIndex = this._lastValidGraphIndex;
+				this.GraphViewModelsListBox.ScrollIntoView(this.GraphViewModelsListBox.SelectedItem);
 			}
 			this.DebugMsg("GraphViewModelsImageListBox_SelectionChanged", this.GraphViewModelsImageListBox.SelectedIndex.ToString());
 		}
