@@ -1060,7 +1060,7 @@ namespace ACR.JR2K
                     return "Logging";
                 case ELoggingStates.Error:
                     // Includes the error code name. For example, an unset code gives "Stopped
-                    // (Error:NoError)".
+                    // (Error:None)".
                     return "Stopped (Error:" + zz_ErrorCode.ToString() + ")";
                 case ELoggingStates.DelayedStart:
                     return "Delayed Start";
@@ -1428,6 +1428,7 @@ namespace ACR.JR2K
                 }
                 OnPropertyChanged("LoggerTitle");
                 OnPropertyChanged("LoggerTitleColor");
+                OnPropertyChanged("LoggerTitleAndSN");
             }
         }
         public string LoggerTitlePart2
@@ -2573,13 +2574,19 @@ namespace ACR.JR2K
                         // when they succeed, so later polls keep any local calibration edits
                         // instead of overwriting them. Setting IsLoggerDetected to false clears
                         // the flag, and the next successful read loads calibration from the device
-                        // again.
+                        // again. The device's calibration is also the baseline that
+                        // RestoreOldSettings returns to; it is set first so the colours compare
+                        // with it.
                         if (!IsLoggerContacted)
                         {
-                            CalibrationLow = LoggerComms.GetCalibrationLow();
-                            CalibrationMid = LoggerComms.GetCalibrationMid();
-                            CalibrationHigh = LoggerComms.GetCalibrationHigh();
-                            CalibrationExt = LoggerComms.GetCalibrationExt();
+                            zz_CalibrationLowREDUX = LoggerComms.GetCalibrationLow();
+                            zz_CalibrationMidREDUX = LoggerComms.GetCalibrationMid();
+                            zz_CalibrationHighREDUX = LoggerComms.GetCalibrationHigh();
+                            zz_CalibrationExtREDUX = LoggerComms.GetCalibrationExt();
+                            CalibrationLow = zz_CalibrationLowREDUX;
+                            CalibrationMid = zz_CalibrationMidREDUX;
+                            CalibrationHigh = zz_CalibrationHighREDUX;
+                            CalibrationExt = zz_CalibrationExtREDUX;
                         }
                         CalibrationDateTime = LoggerComms.GetCalibrationDateTime();
                         FirmwareInfo = LoggerComms.GetFirmwareInfo();

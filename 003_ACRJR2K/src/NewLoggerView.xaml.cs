@@ -60,8 +60,10 @@ namespace ACR.JR2K
                     // through a weak handler.
                     WeakEventManager<NewLoggerView, ACREventArgs>.AddHandler(this, "ACREvent", myVM.ACREventListenerBelow);  // LoggerVM responds to ACREvents from this View
 
-                    // Set the converter
+                    // Set the converter, then convert txtSWF's text again: its binding already
+                    // converted once with ReadingsPerBlock 0.
                     (this.FindResource("Blocks2ReadingsConverter") as Blocks2ReadingsConverter).ReadingsPerBlock = myVM.ReadingsPerBlock;
+                    txtSWF.GetBindingExpression(TextBlock.TextProperty).UpdateTarget();
 
                     CreateLineSeries();
 

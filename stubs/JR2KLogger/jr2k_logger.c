@@ -50,13 +50,21 @@ static int state(void) { return prime[39]; }
 static void set_state(int s) { prime[39] = (uint8_t)s; }
 static int stop_when_full(void) { return (u16(settings_a + 2) & 0x0010) == 0; }
 
+static void put_bcd_date(uint8_t *p, int64_t t) {
+    time_t tt = (time_t)t;
+    struct tm tm;
+    gmtime_r(&tt, &tm);
+    p[0] = bcd(tm.tm_year % 100);
+    p[1] = bcd(tm.tm_mon + 1);
+    p[2] = bcd(tm.tm_mday);
+}
+
 static void put_bcd_time(uint8_t *p, int64_t t, int with_weekday) {
     time_t tt = (time_t)t;
     struct tm tm;
     gmtime_r(&tt, &tm);
-    *p++ = bcd(tm.tm_year % 100);
-    *p++ = bcd(tm.tm_mon + 1);
-    *p++ = bcd(tm.tm_mday);
+    put_bcd_date(p, t);
+    p += 3;
     if (with_weekday) *p++ = (uint8_t)tm.tm_wday;
     *p++ = bcd(tm.tm_hour);
     *p++ = bcd(tm.tm_min);
@@ -106,8 +114,7 @@ static void init(void) {
     float one = 1.0f;
     for (int i = 0; i < 4; i++) memcpy(prime + 5 + 4 * i, &one, 4);
     put32(prime + 21, 0x00012345);         /* serial number */
-    put_bcd_time(prime + 25, now(), 0);    /* calibration date (time bytes are overwritten) */
-    put32(prime + 28, 0);
+    put_bcd_date(prime + 25, now());       /* calibration date: year, month, day */
     prime[34] = 0x05;                      /* firmware version 0.5 */
     put_bcd_time(prime + 48, now(), 0);
     settings_a[2] = 0x10;                  /* wrap when full, no alarms */
@@ -198,7 +205,7 @@ static void handle(const uint8_t *req) {
     case 0x0A:
         if (key_ok(req + 18)) {
             memcpy(prime + 5, req + 2, 16);
-            put_bcd_time(prime + 25, now() + clock_offset, 0);
+            put_bcd_date(prime + 25, now() + clock_offset);
         }
         reply_queued = 0; return;
     case 0xC1:
