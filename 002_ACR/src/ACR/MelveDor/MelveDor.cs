@@ -100,8 +100,9 @@ namespace ACR.MelveDor
         }
 
         /// <summary>
-        /// 1/T of the calibrated branch of GetEngVal for the reciprocal reference points
-        /// (lowVal, midVal, hiVal) at log resistance r; linear in the three.
+        /// 1/T (kelvin) of the calibrated branch of GetEngVal for the reciprocal reference points
+        /// (lowVal, midVal, hiVal) at log resistance r: a cubic in r whose coefficients are linear
+        /// in the three.
         /// </summary>
         private static double InverseKelvin(double lowVal, double midVal, double hiVal, double r)
         {
@@ -230,23 +231,9 @@ namespace ACR.MelveDor
                 double midVal = 1/(298.15 - CalibrationMid);
                 double hiVal = 1/(373.15 - CalibrationHigh);
 
-                double value1 = 0.012039*(lowVal - midVal);
-                double value2 = 0.003679*(lowVal - hiVal);
-
-                double value = value1 - value2;
-
-                double value3 = 0.8453831*(lowVal - midVal);
-                double value4 = 288.5743*(value);
-                double value_ = value3 - value4;
-
-                double calValue1 = 1122.667*(value);
-                double calValue2 = 10.39323*value_;
-
-                double correctionValue = lowVal - calValue1 - calValue2;
-
                 // Same cubic form as the uncalibrated branch, with the three coefficients rebuilt
-                // from the shifted reference points.
-                eng = 1 / ((value * resistance * resistance + value_) * resistance + correctionValue) - 273.15;
+                // from the shifted reference points (InverseKelvin, which calibration solves too).
+                eng = 1 / InverseKelvin(lowVal, midVal, hiVal, resistance) - 273.15;
             }
 
             return eng;
