@@ -22,6 +22,11 @@ namespace JR2K.Tests
             Assert.InRange(room, 15, 35);
             Assert.True(eq.GetEngVal(100) > eq.GetEngVal(150));
             Assert.Equal(127, eq.GetRawVal(room));
+
+            // A new equation converts on the uncalibrated curve, which zero calibration gives.
+            iACREquation zeroed = ACREquation.Main.GetEquation(JR2KChannel);
+            zeroed.CalibrationLow = zeroed.CalibrationMid = zeroed.CalibrationHigh = 0;
+            Assert.Equal(zeroed.GetEngVal(127), room, 9);
         }
 
         [Fact]
@@ -66,6 +71,24 @@ namespace JR2K.Tests
             Assert.InRange(eng, -60, 860);
             ushort raw = eq.GetRawVal(eng);
             Assert.InRange(raw, (ushort)19999, (ushort)20001);
+        }
+
+        [Fact]
+        public void HumidityRoundTripsAboveTwentyFiveDegrees()
+        {
+            iACREquation eq = new Eqn1071();
+            eq.TemperatureCompensation = 40;
+            double eng = eq.GetEngVal(30000);
+            Assert.InRange(eng, 1, 99);
+            Assert.InRange(eq.GetEngVal(eq.GetRawVal(eng)), eng - 0.1, eng + 0.1);
+        }
+
+        [Fact]
+        public void STypeThermocoupleRoundTripsAbove1100Degrees()
+        {
+            iACREquation eq = new Eqn1074();
+            ushort raw = eq.GetRawVal(1500);
+            Assert.InRange(eq.GetEngVal(raw), 1499, 1501);
         }
 
         [Fact]

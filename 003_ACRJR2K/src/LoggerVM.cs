@@ -229,10 +229,10 @@ namespace ACR.JR2K
         {
             ProtocolVersion = "0.0";//This should never happen unless you're sending a class 1 command. 
             zz_ADCRaw = 0;
-            // The reset goes through the setters, so the equation also receives 1, 1, 1 and 0.
-            CalibrationLow = 1F;
-            CalibrationMid = 1F;
-            CalibrationHigh = 1F;
+            // The reset goes through the setters, so the equation also receives 0, 0, 0 and 0.
+            CalibrationLow = 0F;
+            CalibrationMid = 0F;
+            CalibrationHigh = 0F;
             CalibrationExt = 0F;
             SerialNumberUInt = 0;
             CalibrationDateTime = new DateTime(2000, 1, 1, 0, 0, 0);
@@ -1616,12 +1616,12 @@ namespace ACR.JR2K
         }
         #endregion
         #region CALIBRATION OBJECTS
-        private float zz_CalibrationLow = 1F;
-        private float zz_CalibrationLowREDUX = 1F;
-        private float zz_CalibrationMid = 1F;
-        private float zz_CalibrationMidREDUX = 1F;
-        private float zz_CalibrationHigh = 1F;
-        private float zz_CalibrationHighREDUX = 1F;
+        private float zz_CalibrationLow = 0F;
+        private float zz_CalibrationLowREDUX = 0F;
+        private float zz_CalibrationMid = 0F;
+        private float zz_CalibrationMidREDUX = 0F;
+        private float zz_CalibrationHigh = 0F;
+        private float zz_CalibrationHighREDUX = 0F;
         private DateTime zz_CalibrationDateTime = new DateTime(2000, 1, 1, 0, 0, 0);
         public float CalibrationLow
         {

@@ -94,8 +94,8 @@ namespace ACR.MelveDor
             double expectedBottomRHTemp = (_lowCal * 4 + 255) * (1 + _highCal / 40);
 
             // The blended cubic is multiplied through by its divisor, so the target is scaled by
-            // the same factor.
-            if (_tempComp > 25)
+            // the same factor: -20 for the cold blend below 25 degrees, 25 for the warm one above.
+            if (_tempComp < 25)
             {
                 double a = (double)(5 - _tempComp) * 8.3555986E-06 + (double)(_tempComp - 25) * 105.90777;
                 double b = (double)(5 - _tempComp) * ((double)-0.0028048472) + (double)(_tempComp - 25) * ((double)-0.0010680124);
@@ -104,7 +104,7 @@ namespace ACR.MelveDor
 
                 root = ACREquation.FindPolynomialRoot(new double[] { a, b, c, d }, -20 * eng, expectedTopRHTemp, expectedBottomRHTemp);
             }
-            else if (_tempComp < 25)
+            else if (_tempComp > 25)
             {
                 double a = (double)(_tempComp - 25) * 1.9628992E-06 + (double)(50 - _tempComp) * 8.3555986E-06;
                 double b = (double)(_tempComp - 25) * ((double)-0.0014879343) + (double)(50 - _tempComp) * ((double)-0.0028048472);

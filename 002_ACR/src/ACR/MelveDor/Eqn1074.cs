@@ -110,8 +110,9 @@ namespace ACR.MelveDor
         {
             double RefElectOffset = 0;
 
-            // Temperature breakpoints at 250 and 1100 choose the piecewise polynomial; each root
-            // is searched between -235 and 10757.
+            // Temperature breakpoints at 250 and 1100 choose the piecewise polynomial; the roots of
+            // the first two are searched between -235 and 10757, that of the third, which GetEngVal
+            // applies above 10757, between 10757 and 18693 (beyond its 1760 degree limit).
             if (eng < 250) {
 
                 Nullable<double> root =  (ACREquation.FindPolynomialRoot(new double[] { 2.7978626E-27, -2.34181944E-23, 8.2302788E-20, -1.59085941E-16, 1.88821343E-13, -1.52248592E-10, 1.0223743E-07, -8.00504062E-05, 0.18494946, 0 }, eng, -235, 10757));
@@ -131,7 +132,7 @@ namespace ACR.MelveDor
             }
             else
             {
-                Nullable<double> root = (ACREquation.FindPolynomialRoot(new double[] { 2.08161889E-19, -1.441693666E-14, 4.719686976E-10, -8.536869453E-06, 0.1621573104, -80.87801117 }, eng, -235, 10757));
+                Nullable<double> root = (ACREquation.FindPolynomialRoot(new double[] { 2.08161889E-19, -1.441693666E-14, 4.719686976E-10, -8.536869453E-06, 0.1621573104, -80.87801117 }, eng, 10757, 18693));
                 if (root != null)
                 {
                     RefElectOffset = (double)root;

@@ -37,7 +37,7 @@ namespace ACR.MelveDor
         public double? MaxValid { get { return 135; } }
         public double? MinValid { get { return -40; } }
 
-        private double _calLow = 1.0, _calMid = 1.0, _calHigh = 1.0;
+        private double _calLow = 0.0, _calMid = 0.0, _calHigh = 0.0;
         string _errMsg = "";
 
 
@@ -215,8 +215,8 @@ namespace ACR.MelveDor
             // Convert to natural log of Resistance value to avoid numbers too large for a 32 bit float.
             resistance = Math.Log(resistance);
 
-            // The fields start at 1.0, not 0, so a new instance takes the calibrated branch until
-            // all three calibration values are set to zero.
+            // The fields start at 0, so a new instance takes the uncalibrated branch until a
+            // calibration value is set.
             if (CalibrationLow == 0 && CalibrationMid == 0 && CalibrationHigh == 0)
             {
                 // Used only when all three calibration values are zero; the cubic in ln(R) gives
