@@ -66,8 +66,8 @@ namespace ACR.JR2K
             }
             set
             {
-                // An unchanged value skips ShowTime, leaving the box text as it is.
-                if (value.Ticks == _tickTime) return;
+                // An unchanged value still redraws the boxes, which a typed key may have emptied.
+                if (value.Ticks == _tickTime) { ShowTime(); return; }
                 // Max is applied before min, so a minimum above the maximum wins.
                 if (value.Ticks > _maxTimeSpan.Ticks) value = _maxTimeSpan;
                 if (value.Ticks < _minTimeSpan.Ticks) value = _minTimeSpan;

@@ -107,8 +107,8 @@ namespace ACR.JR2K
             }
             set
             {
-                // Assigning the current value skips ShowTime, so the boxes keep whatever text they
-                // hold.
+                // Assigning the current value only redraws the boxes, which a typed key may have
+                // emptied.
                 if (value.Ticks != _tickTime)
                 {
                     if (value.Ticks > _maxTimeSpan.Ticks)
@@ -130,6 +130,8 @@ namespace ACR.JR2K
                     _tickTime = value.Ticks;
                     ShowTime();
                 }
+                else
+                    ShowTime();
             }
         }
         #endregion

@@ -151,7 +151,7 @@ namespace ACR.JR2K
         {
             get
             {
-                return (_typeSymbol[_inputType]);
+                return (_typeSymbol[_outputType]);
             }
         }
 
@@ -163,7 +163,7 @@ namespace ACR.JR2K
             }
             set
             {
-                if ((value > 0) && (value <= 2))
+                if ((value >= 0) && (value <= 2))
                     _inputType = value;
             }
         }

@@ -216,6 +216,8 @@ namespace ACR.JR2K
                 ch.midCal = ChMidCal;
                 ch.highCal = ChHighCal;
                 ch.extCal = ChExtCal;
+                ch.factSpan = ChFactSpan;
+                ch.factOffset = ChFactOffset;
                 ch.subunit = 0;
                 ch.unitType = ACRDefaultUnitTypes.None;
                 // LoggerNumPoints must be set before this call, and ChRawData must hold at least
@@ -818,9 +820,10 @@ namespace ACR.JR2K
                                 // to find the logger's channel rows.
                                 newRow["LOG_Number"] = 0; // zero based
                                 // The serial number is stored twice. The double column holds any
-                                // uint exactly, while LOG_SerialNumber is a 4-byte integer column.
+                                // uint exactly, while LOG_SerialNumber is a 4-byte integer column
+                                // that takes its bits as an int, which LoadDLFFile casts back.
                                 newRow["LOG_SerialNumberDbl"] = (double)_logger.SN;
-                                newRow["LOG_SerialNumber"] = _logger.SN;
+                                newRow["LOG_SerialNumber"] = unchecked((int)_logger.SN);
                                 string temp = _logger.Description;
                                 // LOG_Name and LOG_Location are 32-character columns, so longer
                                 // text is cut to fit. A null Description or Site throws here and
@@ -887,10 +890,10 @@ namespace ACR.JR2K
                                 {
                                     using (GZipStream gzs = new GZipStream(ms, CompressionMode.Compress, true))
                                     {
-                                        using (BinaryWriter bw = new BinaryWriter(gzs))
+                                        using (StreamWriter bw = new StreamWriter(gzs))
                                         {
-                                            // BinaryWriter.Write(string) puts a length prefix
-                                            // before the UTF-8 text inside the gzip stream.
+                                            // Plain UTF-8 text with no length prefix, as
+                                            // DecompressXML reads the whole stream back as text.
                                             bw.Write(_logger.XMLStatus);
                                             bw.Flush();
                                         }

@@ -619,9 +619,9 @@ namespace ACR.JR2K
             {
                 DebugMsg("LoadFromTRJ","Opening " + this.FilePathToOpen);
 
-                // File.Open with only a FileMode asks for read/write access with no sharing. A
-                // read-only or already-open file fails here and is reported through ErrMsg.
-                using (BinaryReader br = new BinaryReader(File.Open(this.FilePathToOpen, FileMode.Open)))
+                // Opened for reading only, sharing it with other programs, so a read-only file or
+                // one that another program holds open can still be graphed.
+                using (BinaryReader br = new BinaryReader(File.Open(this.FilePathToOpen, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
 
                     GraphFile newGraphFile = new GraphFile();

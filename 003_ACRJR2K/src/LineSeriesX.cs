@@ -14,8 +14,8 @@ namespace ACR.JR2K
         /// <returns>DataPoint for the LineDataSeriesX.</returns>
         protected override DataPoint CreateDataPoint()
         {
-            // Every point is created as an EmptyDataPoint, a bare DataPoint subclass, in place of
-            // the point type LineSeries itself creates.
+            // Every point is created as an EmptyDataPoint, a LineDataPoint like those LineSeries
+            // itself creates, so the series' point styles still apply.
             return new EmptyDataPoint();
         }
     }
@@ -23,7 +23,7 @@ namespace ACR.JR2K
     /// <summary>
     /// Visual representation of an empty data point on the LineDataSeriesX.
     /// </summary>
-    public class EmptyDataPoint : DataPoint
+    public class EmptyDataPoint : LineDataPoint
     { }
 
 }

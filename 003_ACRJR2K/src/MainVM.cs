@@ -742,6 +742,7 @@ namespace ACR.JR2K
                 catch (Exception excp)
                 {
                     this.ErrMsg("BackupLogger", excp);
+                    aa_LoggerVM.IsLoggerCommunicating = false;
                 }
                 finally
                 {
@@ -870,6 +871,7 @@ namespace ACR.JR2K
             catch (Exception e)
             {
                 this.ErrMsg("ClearLogger", e);
+                aa_LoggerVM.IsLoggerCommunicating = false;
             }
             return success;
         }

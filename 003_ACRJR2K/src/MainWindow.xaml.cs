@@ -351,18 +351,29 @@ public partial class MainWindow : Window {
 		if (x == true) {
 			// Off the Graphs tab, or with no graphs, the whole window is printed.
 			Visual v = this;
+			Transform originalTransform = null;
+			Size originalSize = Size.Empty;
 			if (MainTabControl.SelectedIndex == (int)EMainWindowTabs.e_GraphTab && GraphViewModelsListBox.Items.Count > 0) {
 				// A margin of 24 units, each 1/96 inch, is taken from the printable area. For
 				// example, 816 x 1056 becomes 792 x 1032, placed 24 in from the top left.
 				int ip = 24;
 				Size fudgesize = new Size(pd.PrintableAreaWidth - ip, pd.PrintableAreaHeight - ip); // Dynamically get Width/Height
 				v = FindVisualChild<Canvas>(GraphViewModelsListBox.ItemContainerGenerator.ContainerFromIndex(GraphViewModelsListBox.SelectedIndex)); // Hack because the naming scheme get confused by resource ref
+				originalTransform = (v as Canvas).LayoutTransform;
+				originalSize = (v as Canvas).RenderSize;
 				(v as Canvas).LayoutTransform = rotateTransform;
 				(v as Canvas).Measure(fudgesize);
 				(v as Canvas).Arrange(new Rect(ip, ip, fudgesize.Width, fudgesize.Height));
 				(v as Canvas).UpdateLayout();
 			}
 			pd.PrintVisual(v, "Printing all");
+			// The on-screen graph gets back its own transform and size.
+			if (v is Canvas) {
+				(v as Canvas).LayoutTransform = originalTransform;
+				(v as Canvas).Measure(originalSize);
+				(v as Canvas).Arrange(new Rect(0, 0, originalSize.Width, originalSize.Height));
+				(v as Canvas).UpdateLayout();
+			}
 		}
 	}
 	private void PrintCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e) {
@@ -662,9 +673,12 @@ public partial class MainWindow : Window {
 	private void GraphViewModelsListBox_SizeChanged(object sender, SizeChangedEventArgs e) {
 		// Force resizes on all GraphCanvases
 		for (int ii = 0; ii < GraphViewModelsListBox.Items.Count; ii++) {
-			// Keeps every graph the height of the list box whenever the list box resizes.
-			GraphView gv = FindVisualChild<GraphView>(GraphViewModelsListBox.ItemContainerGenerator.ContainerFromIndex(ii));
-			gv.Height = GraphViewModelsListBox.ActualHeight;
+			// Keeps every graph the height of the list box whenever the list box resizes. Items
+			// with no container yet (not realized) have no graph to resize.
+			DependencyObject container = GraphViewModelsListBox.ItemContainerGenerator.ContainerFromIndex(ii);
+			GraphView gv = container == null ? null : FindVisualChild<GraphView>(container);
+			if (gv != null)
+				gv.Height = GraphViewModelsListBox.ActualHeight;
 		}
 	}
 	private void LoggerViewModelsListBox_SelectionChanged(object sender, SelectionChangedEventArgs e) {
@@ -715,7 +729,7 @@ public partial class MainWindow : Window {
 	private void SaveCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e) {
 		e.Handled = true;
 		e.CanExecute = false;
-		if (MainTabControl.SelectedIndex == (int)EMainWindowTabs.e_GraphTab && GraphViewModelsListBox.Items.Count > 0) {
+		if (MainTabControl.SelectedIndex == (int)EMainWindowTabs.e_GraphTab && GraphViewModelsListBox.Items.Count > 0 && GraphViewModelsListBox.SelectedIndex >= 0) {
 			e.CanExecute = true;
 		}
 	}

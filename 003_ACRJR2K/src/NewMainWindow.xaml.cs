@@ -1545,7 +1545,7 @@ namespace ACR.JR2K
 		private void btnDownload_Click(object sender, RoutedEventArgs e)
 		{
 			if (LoggerViewModelsListBox.HasItems) {
-				var index = this._lastValidLoggerIndex;
+				var index = Math.Min(this._lastValidLoggerIndex, LoggerViewModelsListBox.Items.Count - 1);
 				if (index < 0) {
 					index = 0;
 				}
@@ -1559,7 +1559,7 @@ namespace ACR.JR2K
 		private void btnSaveSettings_Click(object sender, RoutedEventArgs e)
 		{
 			if (LoggerViewModelsListBox.HasItems) {
-				var index = this._lastValidLoggerIndex;
+				var index = Math.Min(this._lastValidLoggerIndex, LoggerViewModelsListBox.Items.Count - 1);
 				if (index < 0) {
 					index = 0;
 				}
@@ -1613,7 +1613,7 @@ namespace ACR.JR2K
 		private void btnUndoChanges_Click(object sender, RoutedEventArgs e)
 		{
 			if (LoggerViewModelsListBox.HasItems) {
-				var index = this._lastValidLoggerIndex;
+				var index = Math.Min(this._lastValidLoggerIndex, LoggerViewModelsListBox.Items.Count - 1);
 				if (index < 0) {
 					index = 0;
 				}
@@ -1626,7 +1626,7 @@ namespace ACR.JR2K
 		{
 			if (LoggerViewModelsListBox.HasItems) {
 				bool propEditMode = true; // assume success
-				var index = this._lastValidLoggerIndex;
+				var index = Math.Min(this._lastValidLoggerIndex, LoggerViewModelsListBox.Items.Count - 1);
 				if (index < 0) {
 					index = 0;
 				}

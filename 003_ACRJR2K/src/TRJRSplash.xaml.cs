@@ -617,8 +617,8 @@ namespace ACR.JR2K
         private async void btnSaveSettings_Click(object sender, RoutedEventArgs e)
         {
             // The wizard closes only when ClearLogger reports success. On false it stays open on
-            // the save page.
-            if (await ((MainVM)DataContext).ClearLogger(_lvm))
+            // the save page; if the user closed it meanwhile, it has no result left to set.
+            if (await ((MainVM)DataContext).ClearLogger(_lvm) && IsVisible)
             {
                 _result = 4;
                 DialogResult = true;

@@ -80,6 +80,9 @@ namespace ACR.JR2K {
         public static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
                 d.CoerceValue(MinValueProperty);
                 d.CoerceValue(MaxValueProperty);
+                // A value set by binding is shown too, and becomes the one the setter compares with.
+                ((UpDownBox)d).txtValue = (Int32)e.NewValue;
+                ((UpDownBox)d).ValueBox.Text = e.NewValue.ToString();
         }
 
         /// <summary>
@@ -121,17 +124,17 @@ namespace ACR.JR2K {
                 return (Int32)this.GetValue(ValueProperty);
             }
             set {
-                // Compared with the raw value, not the stored one. With MaxValue 500, setting 600
-                // twice stores 500 once and skips the second call.
+                // Compared with the stored value. With MaxValue 500, setting 600 twice stores 500
+                // and shows it both times.
                 if (value != txtValue) {
                     
-                    txtValue = value;
                     if (value > this.MaxValue) {
                         value = this.MaxValue;
                     }
                     if(value < this.MinValue) {
                         value = this.MinValue;
                     }
+                    txtValue = value;
                     this.SetValue(ValueProperty, (Int32)value);
                     ValueBox.Text = value.ToString();
                     // ValueChanged is raised only through this setter, not when the dependency
@@ -171,7 +174,7 @@ namespace ACR.JR2K {
                 }
 
                 ValueBox.Text = txt;
-                ValueBox.CaretIndex = txt.Length;
+                ValueBox.CaretIndex = txtBoxCI + e.Text.Length;
             }
             // Always handled, so the TextBox never inserts text itself. Value is updated only on
             // LostFocus.

@@ -79,9 +79,12 @@ namespace ACR.JR2K
                     uiChild = (UIElement)child;
                     if (uiChild is T)
                     {
-                        // skip hidden matches
+                        // skip hidden matches, which must not be left as the result
                         if (uiChild.IsVisible == false)
+                        {
+                            child = null;
                             continue;
+                        }
                         break;
                     }
                     child = (DependencyObject)FindVisibleUIElementChild<T>(child);
@@ -90,6 +93,8 @@ namespace ACR.JR2K
                         break;
                     }
                 }
+                else
+                    child = null;
             }
             if (child != null)
                 return (T)(child);
