@@ -206,6 +206,7 @@ namespace JR2K.Tests
             comms.SetDevicePath(@"\\?\hid#vid_0000&pid_0000#0#{4d1e55b2-f16f-11cf-88cb-001111000030}");
             Assert.False(comms.SetSettingsBuffer(EHidCommand.ReadPrimeSettings));
             Assert.False(comms.GetIsAttached());
+            Assert.Equal(0u, comms.GetSerialNumberUInt());
         }
     }
 }

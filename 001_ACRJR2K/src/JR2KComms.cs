@@ -171,6 +171,9 @@ namespace ACR.JR2K
         /// </summary>
         private void FindAdapters()
         {
+            // Handles still open from before a ResetComms are closed, not left to the collector.
+            if (zz_WriteHandleToUSBDevice != null) zz_WriteHandleToUSBDevice.Close();
+            if (zz_ReadHandleToUSBDevice != null) zz_ReadHandleToUSBDevice.Close();
             zz_WriteHandleToUSBDevice = JR2KServices.CreateFile(zz_DevicePath, GENERIC_WRITE, /*WRITE*/FILE_SHARE_READ + FILE_SHARE_WRITE, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
             // The last error must be read straight after each CreateFile, because the next
             // P/Invoke call overwrites it.
@@ -897,7 +900,7 @@ namespace ACR.JR2K
             // after a caught exception.
             if (zz_Return == 0)
             {
-                this.DebugMsg("GetSerialNumberUInt","SN=0! " + BitConverter.ToString(this.zz_PrimeSettings));
+                this.DebugMsg("GetSerialNumberUInt","SN=0! " + BitConverter.ToString(this.zz_PrimeSettings ?? new byte[0]));
             }
             return zz_Return;
         }
@@ -2040,8 +2043,8 @@ namespace ACR.JR2K
 
                                 // cbSize must be the size of the fixed header that
                                 // SetupDiGetDeviceInterfaceDetail expects, not the managed struct
-                                // size set above. The value given here is 6.
-                                interfaceDetailData.cbSize = 6;
+                                // size set above: 6 in a 32-bit process, 8 in a 64-bit one.
+                                interfaceDetailData.cbSize = (uint)(IntPtr.Size == 8 ? 8 : 6);
                                 Marshal.StructureToPtr(interfaceDetailData, detailDataBuffer, false);
 
                                 // When the call succeeds, the device path is read as a UTF-16
@@ -2084,6 +2087,7 @@ namespace ACR.JR2K
                             ctr++;
                             if (ctr == MAX_NUM_DEVICES_TO_SEARCH)
                             {
+                                JR2KServices.SetupDiDestroyDeviceInfoList(hdi);
                                 lastDevice = true;
                             }
                         }

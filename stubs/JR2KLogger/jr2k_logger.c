@@ -318,6 +318,8 @@ int SetupDiGetDeviceRegistryPropertyW(void *set, void *info, uint32_t prop, uint
 int SetupDiGetDeviceInterfaceDetailW(void *set, void *data, uint8_t *detail, uint32_t size,
                                      uint32_t *required, void *info) {
     (void)set; (void)data; (void)info;
+    /* As in SetupAPI, cbSize must be this process's header size: 8 when 64-bit, 6 when 32-bit. */
+    if (detail && *(uint32_t *)detail != (sizeof(void *) == 8 ? 8 : 6)) { errno = 1784; return 0; }
     return give_utf16(DEVICE_PATH, sizeof DEVICE_PATH, detail, size, required, 4);
 }
 
