@@ -146,9 +146,9 @@ namespace ACR.JR2K
         {
             foreach(System.Windows.Forms.Screen s in System.Windows.Forms.Screen.AllScreens)
             {
-                // Strict comparisons, so a point exactly on a screen's left or top edge counts as
-                // not visible.
-                if (pt.X < s.Bounds.Right && pt.X > s.Bounds.Left && pt.Y > s.Bounds.Top && pt.Y < s.Bounds.Bottom)
+                // The left and top edges belong to the screen, the right and bottom ones to the
+                // next, so a window placed exactly on a screen has its top-left corner visible.
+                if (pt.X < s.Bounds.Right && pt.X >= s.Bounds.Left && pt.Y >= s.Bounds.Top && pt.Y < s.Bounds.Bottom)
                 {
                     return true;
                 }

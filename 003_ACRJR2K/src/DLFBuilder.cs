@@ -358,6 +358,7 @@ namespace ACR.JR2K
                         _graph.GraphVersion = reader.GetFloat(reader.GetOrdinal("INF_Version"));
                         break;
                     }
+                    reader.Close();
 
                     // get the Y Axes
                     cmd = new OleDbCommand("SELECT * FROM TBL_Axes", cn);
@@ -372,6 +373,7 @@ namespace ACR.JR2K
                         ax.unitType = (ACRDefaultUnitTypes)reader.GetInt32(reader.GetOrdinal("AXS_UnitNumber"));
                         _graph.axes.Add(ax);
                     }
+                    reader.Close();
 
                     // get the graph settings
                     cmd = new OleDbCommand("SELECT * FROM TBL_GRAPH", cn);
@@ -384,6 +386,7 @@ namespace ACR.JR2K
                         _graph.ZoomHPos = reader.GetInt32(reader.GetOrdinal("GRA_ZoomHPos"));
                         _graph.ZoomPoints = reader.GetInt32(reader.GetOrdinal("GRA_ZoomPoints"));
                     }
+                    reader.Close();
 
                     // get the loggers
                     cmd = new OleDbCommand("SELECT * FROM TBL_Loggers", cn);
@@ -532,6 +535,7 @@ namespace ACR.JR2K
                             else
                                 bValid = true;
                         }
+                        reader2.Close();
 
                         // The logger is added before the count check, so after a rejected second
                         // logger the graph still holds both.
@@ -554,6 +558,7 @@ namespace ACR.JR2K
                         }
 
                     }
+                    reader.Close();
                 }
 
                 retValue = bValid;
@@ -1066,6 +1071,8 @@ namespace ACR.JR2K
                                 tbl_equations.Dispose();
                                 tbl_compound.Dispose();
                                 tbl_extra.Dispose();
+                                tbl_sun.Dispose();
+                                tbl_equ.Dispose();
                             }
                         }
                         oConn.Close();
@@ -1323,7 +1330,10 @@ namespace ACR.JR2K
             finally
             {
 
-                // These lines only drop the references to the ADOX objects.
+                // The catalog's connection holds the new file open, so it is closed here; the
+                // lines after it only drop the references to the ADOX objects.
+                if (oCatalog.ActiveConnection != null)
+                    ((dynamic)oCatalog.ActiveConnection).Close();
                 TBL_Information = null;
                 TBL_Loggers = null;
                 TBL_Channels = null;

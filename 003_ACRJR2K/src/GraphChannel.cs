@@ -527,7 +527,7 @@ namespace ACR.JR2K
             set
             {
                 this._axisID = value;
-                this.OnPropertyChanged("Axis");
+                this.OnPropertyChanged("AxisID");
             }
         }
 

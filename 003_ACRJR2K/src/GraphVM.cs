@@ -967,7 +967,7 @@ namespace ACR.JR2K
                             _start = dlfloggerdata.FirstReadingUTC;
                             _end = dlfloggerdata.FirstReadingUTC.AddSeconds((dlfloggerdata.NumPoints - 1) * dlfloggerdata.SampleInterval.TotalSeconds);
 
-                            ZoomStart = _start.AddSeconds((dlfb.dlfGraph.ZoomHPos - 2) * dlfloggerdata.SampleInterval.TotalSeconds);
+                            ZoomStart = _start.AddSeconds((dlfb.dlfGraph.ZoomHPos - 1) * dlfloggerdata.SampleInterval.TotalSeconds);
                             ZoomEnd = ZoomStart.AddSeconds((dlfb.dlfGraph.ZoomPoints - 1) * dlfloggerdata.SampleInterval.TotalSeconds);
 
                         }
@@ -1142,9 +1142,9 @@ namespace ACR.JR2K
                     FillBytes(b, ref ptr, (102528 - scount) * 2, 0);
                     FillBytes(b, ref ptr, 0x100, 0xFF);//footer
 
-                    // OpenOrCreate writes from the start of the file without truncating it. The
-                    // data written is always exactly bytecount bytes.
-                    using (BinaryWriter bw = new BinaryWriter(File.Open(filename, FileMode.OpenOrCreate)))
+                    // Create truncates an existing file, so it ends up exactly bytecount bytes
+                    // long, with nothing left of a longer earlier file.
+                    using (BinaryWriter bw = new BinaryWriter(File.Open(filename, FileMode.Create)))
                     {
                         bw.Write(b);
                     }

@@ -92,10 +92,12 @@ namespace ACR.JR2K
                     }
                 }
                 _viewPoints = BoundedValues.Count;
-                // With no reading in the window, MaxValue stays double.MinValue and MinValue stays
-                // double.MaxValue.
+                // With no reading in the window, MaxValue stays double.MinValue, MinValue stays
+                // double.MaxValue and AveValue is 0, as before any reading.
                 if (_viewPoints > 0)
                     _aveVal = aveVal / _viewPoints;
+                else
+                    _aveVal = 0;
                 if (_viewPoints <= points2Show)
                 {
                     // Both list properties then expose the same collection instance.

@@ -268,7 +268,7 @@ namespace ACR.JR2K
         public void ResetSettingsBVariables()
         {
             LoggerTitlePart2 = "";
-            zz_SWFBlocks = 0;
+            SWFBlocks = 0;
         }
         public void ResetChannelTitleVariables()
         {
@@ -2132,9 +2132,10 @@ namespace ACR.JR2K
             KeyValuePair<DateTime, double> localPoint = new KeyValuePair<DateTime, double>(newPoint.Key, convTemp);
             // BeginInvoke queues the add on the UI dispatcher and returns before the add has run.
             Application.Current.Dispatcher.BeginInvoke((Action)(() => { this.RealtimeReadingsCollection.Add(localPoint); }));
-            // On the first display point only FirstRTReading is raised and the method returns,
-            // skipping NewReadingAdded and StableRealtimeColor.
-            if (RealtimeReadingsCollection.Count == 1)
+            // On the first point only FirstRTReading is raised and the method returns, skipping
+            // NewReadingAdded and StableRealtimeColor. The raw collection is counted, as the queued
+            // add to the display collection may not have run yet.
+            if (_realtimeCollection.Count == 1)
             {
                 this.zz_FirstRTReading = newPoint.Key;
                 this.OnPropertyChanged("FirstRTReading");

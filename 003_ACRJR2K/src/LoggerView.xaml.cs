@@ -159,6 +159,7 @@ namespace ACR.JR2K
 				ds.Setters.Add(new Setter(Control.BorderBrushProperty, new SolidColorBrush(Colors.White)));
 				ds.Setters.Add(new Setter(Control.BorderThicknessProperty, new System.Windows.Thickness(0.1d)));
 				ds.Setters.Add(new Setter(Control.TemplateProperty, null));
+				ls.DataPointStyle = ds;
 
 
 				ls.ItemsSource = ((LoggerVM)this.DataContext).RealtimeReadingsCollection;
@@ -328,6 +329,15 @@ namespace ACR.JR2K
 		/// background still takes the mouse. IsMouseOver stays true while the pointer is over a
 		/// child button, so the buttons do not vanish when moved onto.
 		/// </summary>
+		/// <summary>
+		/// Leaving the bar straight from a button does not change the bar's IsMouseDirectlyOver, so
+		/// the buttons are hidden from here as well.
+		/// </summary>
+		private void ButtonBar_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
+		{
+			ButtonBar_IsMouseDirectlyOverChanged(sender, new DependencyPropertyChangedEventArgs());
+		}
+
 		private void ButtonBar_IsMouseDirectlyOverChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
 			if (ButtonBar.IsMouseOver)

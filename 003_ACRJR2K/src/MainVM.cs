@@ -889,7 +889,7 @@ namespace ACR.JR2K
                 String base_cmd = "@\"USB\\VID_04D8&PID_EF8D\\";
                 String s_num = serialnum.ToString();
                 s_num = s_num.PadLeft(10, '0');
-                base_cmd = "restart " + base_cmd + s_num + "\" > devcon.txt";
+                base_cmd = "restart " + base_cmd + s_num + "\"";
 
                 ProcessStartInfo psi = new ProcessStartInfo("devcon.exe");
                 psi.UseShellExecute = true;
@@ -1174,7 +1174,7 @@ namespace ACR.JR2K
         {
             Boolean success = true;
 
-            aa_LoggerVM.LoggerComms.SetCalibration(aa_LoggerVM.CalibrationLow, aa_LoggerVM.CalibrationMid, aa_LoggerVM.CalibrationHigh, aa_LoggerVM.CalibrationExt);
+            success = aa_LoggerVM.LoggerComms.SetCalibration(aa_LoggerVM.CalibrationLow, aa_LoggerVM.CalibrationMid, aa_LoggerVM.CalibrationHigh, aa_LoggerVM.CalibrationExt);
             aa_LoggerVM.IsAvailable = aa_LoggerVM.LoggerComms.GetIsAttached();
             this.SendMemo(String.Format("Set Calibration : {0}.", success), success ? EMediatedMessageTypes.Success : EMediatedMessageTypes.Error);
 
@@ -1198,7 +1198,7 @@ namespace ACR.JR2K
         {
             Boolean success = true;
 
-            aa_LoggerVM.LoggerComms.SetSerialNumber(aa_LoggerVM.SerialNumberUInt);
+            success = aa_LoggerVM.LoggerComms.SetSerialNumber(aa_LoggerVM.SerialNumberUInt);
             aa_LoggerVM.IsAvailable = aa_LoggerVM.LoggerComms.GetIsAttached();
             this.SendMemo(String.Format("Set Serial Number : {0}.", success), success ? EMediatedMessageTypes.Success : EMediatedMessageTypes.Error);
 

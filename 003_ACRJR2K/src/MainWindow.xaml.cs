@@ -457,6 +457,8 @@ public partial class MainWindow : Window {
 
 	public void CommandLineChecks(StartupEventArgs e) {
 		if (e.Args != null && e.Args.Length > 0) {
+			// Cleared once, so only a /showCalWiz among the arguments turns the wizard on.
+			Properties.Settings.Default.ShowCalibrationWizard = false;
 			for (int ii = 0; ii < e.Args.Length; ii++) {
 				CommandLineChecksForArg(e.Args[ii]);
 			}
@@ -464,7 +466,8 @@ public partial class MainWindow : Window {
 	}
 	private bool CommandLineChecksForArg(string aa_Arg) {
 		bool vv_UpperCommandHandled = false;
-		// Each argument is guarded on its own, so a failing one does not stop the rest.
+		// Each argument is guarded on its own, so a failing one is reported and does not stop the
+		// rest.
 		try {
 			if (aa_Arg != null && aa_Arg.Length > 0) {
 				// A switch is never opened as a file. Other arguments must name an existing .trj
@@ -474,7 +477,8 @@ public partial class MainWindow : Window {
 					OpenTRJFile(aa_Arg);
 				}
 			}
-		} catch(Exception) {
+		} catch(Exception ex) {
+			(this.DataContext as MainVM).SendError(ex);
 		}
 		return vv_UpperCommandHandled;
 	}
@@ -482,7 +486,6 @@ public partial class MainWindow : Window {
 	private bool CommandLineChecksForSwitch(string aa_Arg) {
 		bool vv_UpperCommandHandled = false;
 		try {
-			Properties.Settings.Default.ShowCalibrationWizard = false;
 			string[] switches = {
 				"/verbose",
 				"/showCalWiz",
@@ -612,7 +615,12 @@ public partial class MainWindow : Window {
 					if (input != null && input.Length > 0 && CommandLineChecksForSwitch(input) == false) {
 						// not a switch so try to open it
 						if (File.Exists(input) && input.EndsWith(".trj", System.StringComparison.InvariantCultureIgnoreCase)) {
-							OpenTRJFile(input);
+							// A file that fails to open is reported, and the rest are still read.
+							try {
+								OpenTRJFile(input);
+							} catch (Exception ex) {
+								(this.DataContext as MainVM).SendError(ex);
+							}
 						}
 					}
 

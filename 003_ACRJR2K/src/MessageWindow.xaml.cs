@@ -85,7 +85,9 @@ namespace ACR.JR2K
             try
             {
                 if (Memos.Contains(aa_Memofication)) { Memos.Remove(aa_Memofication); }
-                if (zz_BufferedMemos.Count > 0)
+                else { zz_BufferedMemos.Remove(aa_Memofication); }
+                // A buffered memo moves up only into a free place among the four shown.
+                if (zz_BufferedMemos.Count > 0 && Memos.Count < 4)
                 {
                     Memos.Add(zz_BufferedMemos[0]);
                     zz_BufferedMemos.RemoveAt(0);

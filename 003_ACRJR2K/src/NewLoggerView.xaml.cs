@@ -598,6 +598,7 @@ namespace ACR.JR2K
                 style.Setters.Add(new Setter(Control.BorderBrushProperty, new SolidColorBrush(Colors.White)));
                 style.Setters.Add(new Setter(Control.BorderThicknessProperty, new Thickness(0.1)));
                 style.Setters.Add(new Setter(Control.TemplateProperty, null));
+                ls.DataPointStyle = style;
 
 
                 ls.ItemsSource = (this.DataContext as LoggerVM).RealtimeReadingsCollection;
@@ -646,12 +647,13 @@ namespace ACR.JR2K
                 LoggerVM vm = (LoggerVM)this.DataContext;
                 DateTime dt0, newmin, newmax;
 
-                KeyValuePair<DateTime, double> kvp0 = vm.RealtimeReadingsCollection[0];
+                // An empty collection starts the window at FirstRTReading.
+                int cnt = vm.RealtimeReadingsCollection.Count;
+                KeyValuePair<DateTime, double> kvp0 = cnt > 0 ? vm.RealtimeReadingsCollection[0] : new KeyValuePair<DateTime, double>(vm.FirstRTReading, 0);
                 dt0 = kvp0.Key;
                 newmin = (DateTime)dta.Minimum;
                 newmax = (DateTime)dta.Maximum;
                 newmin = dt0;
-                int cnt = vm.RealtimeReadingsCollection.Count;
                 DateTime LastRTReadingTime = vm.FirstRTReading;
 
                 if ((cnt > 0) && (doReset == false))

@@ -83,16 +83,16 @@ namespace ACR.JR2K
             ACRDialog md = new ACRDialog();
             try
             {
+                // The buttons are swapped first, so a failing owner assignment cannot skip it.
+                md.OKButton.Visibility = Visibility.Collapsed;
+                md.CancelButton.Visibility = Visibility.Collapsed;
+                md.AcknowlegeButton.Visibility = Visibility.Visible;
+
                 if (owner == null)
                 {
                     owner = Application.Current.MainWindow;
                 }
                 md.Owner = owner;
-
-                // The button swap runs only if the owner assignment before it succeeds.
-                md.OKButton.Visibility = Visibility.Collapsed;
-                md.CancelButton.Visibility = Visibility.Collapsed;
-                md.AcknowlegeButton.Visibility = Visibility.Visible;
             }
             catch
             {

@@ -88,6 +88,11 @@ namespace ADOX
         public Tables Tables { get; }
 
         /// <summary>
+        /// The connection Create opened on the new database, or null before it.
+        /// </summary>
+        public object ActiveConnection { get { return Com == null ? null : Com.ActiveConnection; } }
+
+        /// <summary>
         /// Creates the database the connection string names.
         /// </summary>
         public object Create(string connectString)

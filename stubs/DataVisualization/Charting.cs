@@ -77,6 +77,7 @@ namespace System.Windows.Controls.DataVisualization.Charting
         public Axis DependentRangeAxis { get; set; }
         public Axis IndependentAxis { get; set; }
         public IEnumerable ItemsSource { get; set; }
+        public Style DataPointStyle { get; set; }
 
         /// <summary>
         /// The point object made for each item when the series is drawn.
