@@ -1224,7 +1224,7 @@ namespace ACR.JR2K
         {
             Boolean success = true;
 
-            aa_LoggerVM.LoggerComms.SetCreateTRJ();
+            success = aa_LoggerVM.LoggerComms.SetCreateTRJ();
             aa_LoggerVM.IsAvailable = aa_LoggerVM.LoggerComms.GetIsAttached();
             this.SendMemo(String.Format("Set Create TRJ: {0}.", success), success ? EMediatedMessageTypes.Success : EMediatedMessageTypes.Error);
 
@@ -1250,7 +1250,7 @@ namespace ACR.JR2K
         {
             Boolean success = true;
 
-            aa_LoggerVM.LoggerComms.SetChipErase();
+            success = aa_LoggerVM.LoggerComms.SetChipErase();
             aa_LoggerVM.IsAvailable = aa_LoggerVM.LoggerComms.GetIsAttached();
             this.SendMemo(String.Format("Set Clear Logger: {0}.", success), success ? EMediatedMessageTypes.Success : EMediatedMessageTypes.Error);
 
@@ -1280,7 +1280,7 @@ namespace ACR.JR2K
         {
             Boolean success = true;
 
-            aa_LoggerVM.LoggerComms.SetReAttachUSB();
+            success = aa_LoggerVM.LoggerComms.SetReAttachUSB();
             aa_LoggerVM.IsAvailable = aa_LoggerVM.LoggerComms.GetIsAttached();
             this.SendMemo(String.Format("Set Re-attach USB: {0}.", success), success ? EMediatedMessageTypes.Success : EMediatedMessageTypes.Error);
 
