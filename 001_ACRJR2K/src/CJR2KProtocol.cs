@@ -42,8 +42,8 @@ namespace ACR.JR2K {
 			aa_CmdBuffer[(int)ESpecificAddressIndex.ReportID] = 0;
 			aa_CmdBuffer[(int)ESpecificAddressIndex.CMD] = (byte)EHidCommand.ReadSpecificAddress;
 			BitConverter.GetBytes(aa_StartAddress).CopyTo(aa_CmdBuffer, (int)ESpecificAddressIndex.StartAddress);
-			aa_CmdBuffer[(int)ESpecificAddressIndex.Unused59] = (byte)(aa_IsExternal?1:0);
-			for (int i = (int)ESpecificAddressIndex.Unused59 + 1; i < aa_CmdBuffer.Length; i++) { aa_CmdBuffer[i] = 255; }
+			aa_CmdBuffer[(int)ESpecificAddressIndex.IsExternal] = (byte)(aa_IsExternal?1:0);
+			for (int i = (int)ESpecificAddressIndex.IsExternal + 1; i < aa_CmdBuffer.Length; i++) { aa_CmdBuffer[i] = 255; }
 
 			aa_RetLength = (int)EPrimeSettingsIndex.TotalLength;
 			aa_RetBuffer = new byte[aa_RetLength];

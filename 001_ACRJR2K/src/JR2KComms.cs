@@ -90,7 +90,7 @@ namespace ACR.JR2K
             this.IsSpotReading = true;
             this.IsRealtimeCapable = true;
             this.TimeDelayStart = DateTime.MinValue;
-            this.LoggerType = 300;
+            this.LoggerType = (int)ELoggerType.JR2K_Generic;
 
             this.zz_Retries = 3;
         }
@@ -199,16 +199,16 @@ namespace ACR.JR2K
         /// </summary>
         public string GetDriveID()
         {
-            string zz_SerialNumber = "";
+            string zz_DriveID = "";
             try
             {
-                zz_SerialNumber = JR2KServices.GetDriveID(GetSerialNumberUInt());
+                zz_DriveID = JR2KServices.GetDriveID(GetSerialNumberUInt());
             }
             catch (Exception ex)
             {
                 SendError(ex);
             }
-            return zz_SerialNumber;
+            return zz_DriveID;
         }
 
         public static string GetDriveID(UInt32 SN)
@@ -230,9 +230,9 @@ namespace ACR.JR2K
             try
             {
                 SafeFileHandle handleToFile = JR2KServices.CreateFile(aa_Filename, GENERIC_READ, 0, IntPtr.Zero, OPEN_EXISTING, FILE_FLAG_NO_BUFFERING, IntPtr.Zero);
-                UInt32 myLastErrorWrite = (uint)Marshal.GetLastWin32Error();
+                UInt32 myLastError = (uint)Marshal.GetLastWin32Error();
 
-                if (myLastErrorWrite == ERROR_SUCCESS)
+                if (myLastError == ERROR_SUCCESS)
                 {
                     handleToFile.Close();
                 }
@@ -699,7 +699,7 @@ namespace ACR.JR2K
             bool isValid = false;
             try
             {
-                EBasicResponseCodes code = (EBasicResponseCodes)resp[2];
+                EBasicResponseCodes code = (EBasicResponseCodes)resp[(int)EBasicResponseIndex.Response];
                 switch (code)
                 {
                     case EBasicResponseCodes.OK:
@@ -782,7 +782,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = (this.zz_PrimeSettings[2] >> 4).ToString() + "." + (this.zz_PrimeSettings[2] & 0xf).ToString();
+                zz_Return = (this.zz_PrimeSettings[(int)EPrimeSettingsIndex.ProtocolVersion] >> 4).ToString() + "." + (this.zz_PrimeSettings[(int)EPrimeSettingsIndex.ProtocolVersion] & 0xf).ToString();
             }
             catch (Exception ex)
             {
@@ -802,10 +802,10 @@ namespace ACR.JR2K
 
             try
             {
-                UInt16 zz_DfaultLow = (this.zz_PrimeSettings[3]);
-                UInt16 zz_DfaultHi = (UInt16)(this.zz_PrimeSettings[4] << 8);
+                UInt16 zz_Low = this.zz_PrimeSettings[(int)EPrimeSettingsIndex.ADCRawReading];
+                UInt16 zz_High = (UInt16)(this.zz_PrimeSettings[(int)EPrimeSettingsIndex.ADCRawReading + 1] << 8);
 
-                zz_Return = (UInt16)(zz_DfaultHi + zz_DfaultLow);
+                zz_Return = (UInt16)(zz_High + zz_Low);
             }
             catch (Exception ex)
             {
@@ -825,7 +825,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = BitConverter.ToSingle(this.zz_PrimeSettings, 5);
+                zz_Return = BitConverter.ToSingle(this.zz_PrimeSettings, (int)EPrimeSettingsIndex.LowCal);
             }
             catch (Exception ex)
             {
@@ -841,7 +841,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = BitConverter.ToSingle(this.zz_PrimeSettings, 9);
+                zz_Return = BitConverter.ToSingle(this.zz_PrimeSettings, (int)EPrimeSettingsIndex.MidCal);
             }
             catch (Exception ex)
             {
@@ -857,7 +857,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = BitConverter.ToSingle(this.zz_PrimeSettings, 13);
+                zz_Return = BitConverter.ToSingle(this.zz_PrimeSettings, (int)EPrimeSettingsIndex.HighCal);
             }
             catch (Exception ex)
             {
@@ -873,7 +873,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = BitConverter.ToSingle(this.zz_PrimeSettings, 17);
+                zz_Return = BitConverter.ToSingle(this.zz_PrimeSettings, (int)EPrimeSettingsIndex.ExtCal);
             }
             catch (Exception ex)
             {
@@ -889,7 +889,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = BitConverter.ToUInt32(this.zz_PrimeSettings, 21);
+                zz_Return = BitConverter.ToUInt32(this.zz_PrimeSettings, (int)EPrimeSettingsIndex.SN);
             }
             catch (Exception ex)
             {
@@ -916,7 +916,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = new DateTime(2000 + (((this.zz_PrimeSettings[25] & 0xf0) >> 4) * 10) + (this.zz_PrimeSettings[25] & 0xf), ((this.zz_PrimeSettings[26] & 0xf0) >> 4) * 10 + (this.zz_PrimeSettings[26] & 0xf), ((this.zz_PrimeSettings[27] & 0xf0) >> 4) * 10 + (this.zz_PrimeSettings[27] & 0xf));
+                zz_Return = new DateTime(2000 + (((this.zz_PrimeSettings[(int)EPrimeSettingsIndex.CalYear] & 0xf0) >> 4) * 10) + (this.zz_PrimeSettings[(int)EPrimeSettingsIndex.CalYear] & 0xf), ((this.zz_PrimeSettings[(int)EPrimeSettingsIndex.CalMonth] & 0xf0) >> 4) * 10 + (this.zz_PrimeSettings[(int)EPrimeSettingsIndex.CalMonth] & 0xf), ((this.zz_PrimeSettings[(int)EPrimeSettingsIndex.CalDay] & 0xf0) >> 4) * 10 + (this.zz_PrimeSettings[(int)EPrimeSettingsIndex.CalDay] & 0xf));
             }
             catch (Exception ex)
             {
@@ -933,7 +933,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = BitConverter.ToUInt32(this.zz_PrimeSettings, 28);
+                zz_Return = BitConverter.ToUInt32(this.zz_PrimeSettings, (int)EPrimeSettingsIndex.FirmwareInfo);
             }
             catch (Exception ex)
             {
@@ -949,7 +949,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = (EErrorCodes)this.zz_PrimeSettings[32];
+                zz_Return = (EErrorCodes)this.zz_PrimeSettings[(int)EPrimeSettingsIndex.ErrorCodes];
 
                 if (zz_Return != EErrorCodes.None)
                 {
@@ -979,7 +979,7 @@ namespace ACR.JR2K
             {
 
 
-                zz_Return = ((this.zz_PrimeSettings[33] & 0x01) != 0);
+                zz_Return = ((this.zz_PrimeSettings[(int)EPrimeSettingsIndex.InfoCodes] & (byte)EInfoCodeMasks.MemoryBusy) != 0);
             }
             catch (Exception ex)
             {
@@ -997,7 +997,7 @@ namespace ACR.JR2K
             {
 
 
-                zz_Return = ((this.zz_PrimeSettings[33] & 0x02) != 0);
+                zz_Return = ((this.zz_PrimeSettings[(int)EPrimeSettingsIndex.InfoCodes] & (byte)EInfoCodeMasks.WriteProtected) != 0);
             }
             catch (Exception ex)
             {
@@ -1015,7 +1015,7 @@ namespace ACR.JR2K
             {
 
 
-                zz_Return = ((this.zz_PrimeSettings[33] & 0x04) != 0);
+                zz_Return = ((this.zz_PrimeSettings[(int)EPrimeSettingsIndex.InfoCodes] & (byte)EInfoCodeMasks.AlarmingFlagged) != 0);
             }
             catch (Exception ex)
             {
@@ -1032,7 +1032,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = (this.zz_PrimeSettings[34] >> 4).ToString() + "." + (this.zz_PrimeSettings[34] & 0xf).ToString();
+                zz_Return = (this.zz_PrimeSettings[(int)EPrimeSettingsIndex.FirmwareVersion] >> 4).ToString() + "." + (this.zz_PrimeSettings[(int)EPrimeSettingsIndex.FirmwareVersion] & 0xf).ToString();
             }
             catch (Exception ex)
             {
@@ -1048,7 +1048,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = BitConverter.ToUInt32(this.zz_PrimeSettings, 35);
+                zz_Return = BitConverter.ToUInt32(this.zz_PrimeSettings, (int)EPrimeSettingsIndex.NumFileReadingsTaken);
             }
             catch (Exception ex)
             {
@@ -1065,8 +1065,8 @@ namespace ACR.JR2K
             try
             {
                 // Masking the 16-bit read to its low byte leaves only byte 39 as the state.
-                UInt16 aa_State = (UInt16)(BitConverter.ToUInt16(this.zz_PrimeSettings, 39) & 0x00ff);
-                zz_Return = (ELoggingStates)aa_State;
+                UInt16 zz_State = (UInt16)(BitConverter.ToUInt16(this.zz_PrimeSettings, (int)EPrimeSettingsIndex.LoggerStates) & 0x00ff);
+                zz_Return = (ELoggingStates)zz_State;
             }
             catch (Exception ex)
             {
@@ -1085,7 +1085,7 @@ namespace ACR.JR2K
             {
                 // Only the low 24 bits are kept, so byte 43 is ignored. For example, bytes 0x10,
                 // 0x0E, 0x00, 0xFF give 0x000E10, which is 3600 seconds.
-                zz_Return = (BitConverter.ToUInt32(this.zz_PrimeSettings, 40)) & 0x00ffffff;
+                zz_Return = BitConverter.ToUInt32(this.zz_PrimeSettings, (int)EPrimeSettingsIndex.DelayStart) & 0x00ffffff;
             }
             catch (Exception ex)
             {
@@ -1101,7 +1101,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = BitConverter.ToUInt32(this.zz_PrimeSettings, 44);
+                zz_Return = BitConverter.ToUInt32(this.zz_PrimeSettings, (int)EPrimeSettingsIndex.DormantCount);
             }
             catch (Exception ex)
             {
@@ -1127,12 +1127,12 @@ namespace ACR.JR2K
             try
             {
 
-                tokens[cnt++] = 2000 + DecodeBCD(this.zz_PrimeSettings[48]);    //index 0 is Year
-                tokens[cnt++] = DecodeBCD(this.zz_PrimeSettings[49]);           //index 1 is Month
-                tokens[cnt++] = DecodeBCD(this.zz_PrimeSettings[50]);           //index 2 is Day
-                tokens[cnt++] = DecodeBCD(this.zz_PrimeSettings[51]);           //index 3 is Hour
-                tokens[cnt++] = DecodeBCD(this.zz_PrimeSettings[52]);           //index 4 is Minute
-                tokens[cnt++] = DecodeBCD(this.zz_PrimeSettings[53]);           //index 5 is Second
+                tokens[cnt++] = 2000 + DecodeBCD(this.zz_PrimeSettings[(int)EPrimeSettingsIndex.StoredRTYear]);    //index 0 is Year
+                tokens[cnt++] = DecodeBCD(this.zz_PrimeSettings[(int)EPrimeSettingsIndex.StoredRTMonth]);           //index 1 is Month
+                tokens[cnt++] = DecodeBCD(this.zz_PrimeSettings[(int)EPrimeSettingsIndex.StoredRTDay]);           //index 2 is Day
+                tokens[cnt++] = DecodeBCD(this.zz_PrimeSettings[(int)EPrimeSettingsIndex.StoredRTHour]);           //index 3 is Hour
+                tokens[cnt++] = DecodeBCD(this.zz_PrimeSettings[(int)EPrimeSettingsIndex.StoredRTMinute]);           //index 4 is Minute
+                tokens[cnt++] = DecodeBCD(this.zz_PrimeSettings[(int)EPrimeSettingsIndex.StoredRTSecond]);           //index 5 is Second
 
                 zz_Return = new DateTime(tokens[0], tokens[1], tokens[2], tokens[3], tokens[4], tokens[5]);
             }
@@ -1191,10 +1191,10 @@ namespace ACR.JR2K
 
             try
             {
-                UInt16 zz_DfaultLow = (this.zz_PrimeSettings[54]);
-                UInt16 zz_DfaultHi = (UInt16)(this.zz_PrimeSettings[55] << 8);
+                UInt16 zz_Low = this.zz_PrimeSettings[(int)EPrimeSettingsIndex.StoredRTRawReading];
+                UInt16 zz_High = (UInt16)(this.zz_PrimeSettings[(int)EPrimeSettingsIndex.StoredRTRawReading + 1] << 8);
 
-                zz_Return = (UInt16)(zz_DfaultHi + zz_DfaultLow);
+                zz_Return = (UInt16)(zz_High + zz_Low);
             }
             catch (Exception ex)
             {
@@ -1215,7 +1215,7 @@ namespace ACR.JR2K
                 // SettingsA bytes 2 and 3 form the option word. 0x0004 is the low-temperature
                 // alarm, 0x0008 the high-temperature alarm, 0x0010 the wrap mode, 0x0020 apply
                 // spots, 0x0040 latch, 0x0080 spot readings and 0x0100 no LED flash.
-                zz_Return = ((BitConverter.ToUInt16(this.zz_SettingsA, 2) & 0x0008) != 0);
+                zz_Return = ((BitConverter.ToUInt16(this.zz_SettingsA, (int)ESettingsAIndex.LoggerStates) & (ushort)ELoggerStateMasks.HighTempLowAdcAlarmEnabled) != 0);
             }
             catch (Exception ex)
             {
@@ -1231,7 +1231,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = ((BitConverter.ToUInt16(this.zz_SettingsA, 2) & 0x0004) != 0);
+                zz_Return = ((BitConverter.ToUInt16(this.zz_SettingsA, (int)ESettingsAIndex.LoggerStates) & (ushort)ELoggerStateMasks.LowTempHighAdcAlarmEnabled) != 0);
             }
             catch (Exception ex)
             {
@@ -1248,7 +1248,7 @@ namespace ACR.JR2K
             try
             {
                 // This bit is inverted: stop-when-full is reported when 0x0010 is clear.
-                zz_Return = ((BitConverter.ToUInt16(this.zz_SettingsA, 2) & 0x0010) == 0);
+                zz_Return = ((BitConverter.ToUInt16(this.zz_SettingsA, (int)ESettingsAIndex.LoggerStates) & (ushort)ELoggerStateMasks.FifoEnabled) == 0);
             }
             catch (Exception ex)
             {
@@ -1264,7 +1264,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = ((BitConverter.ToUInt16(this.zz_SettingsA, 2) & 0x0020) != 0);
+                zz_Return = ((BitConverter.ToUInt16(this.zz_SettingsA, (int)ESettingsAIndex.LoggerStates) & (ushort)ELoggerStateMasks.ApplySpotsToThresholds) != 0);
             }
             catch (Exception ex)
             {
@@ -1280,7 +1280,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = ((BitConverter.ToUInt16(this.zz_SettingsA, 2) & 0x0040) != 0);
+                zz_Return = ((BitConverter.ToUInt16(this.zz_SettingsA, (int)ESettingsAIndex.LoggerStates) & (ushort)ELoggerStateMasks.AlarmLatched) != 0);
             }
             catch (Exception ex)
             {
@@ -1296,7 +1296,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = ((BitConverter.ToUInt16(this.zz_SettingsA, 2) & 0x0080) != 0);
+                zz_Return = ((BitConverter.ToUInt16(this.zz_SettingsA, (int)ESettingsAIndex.LoggerStates) & (ushort)ELoggerStateMasks.SpotReadings) != 0);
             }
             catch (Exception ex)
             {
@@ -1312,7 +1312,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = ((BitConverter.ToUInt16(this.zz_SettingsA, 2) & 0x0100) != 0);
+                zz_Return = ((BitConverter.ToUInt16(this.zz_SettingsA, (int)ESettingsAIndex.LoggerStates) & (ushort)ELoggerStateMasks.NoFlashLED) != 0);
             }
             catch (Exception ex)
             {
@@ -1330,7 +1330,7 @@ namespace ACR.JR2K
             {
                 // The high-temperature alarm value is at bytes 6 and 7, after the low-temperature
                 // value at bytes 4 and 5.
-                zz_Return = BitConverter.ToUInt16(this.zz_SettingsA, 6);
+                zz_Return = BitConverter.ToUInt16(this.zz_SettingsA, (int)ESettingsAIndex.HighTempLowAdcAlarm);
             }
             catch (Exception ex)
             {
@@ -1346,7 +1346,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = BitConverter.ToUInt16(this.zz_SettingsA, 4);
+                zz_Return = BitConverter.ToUInt16(this.zz_SettingsA, (int)ESettingsAIndex.LowTempHighAdcAlarm);
             }
             catch (Exception ex)
             {
@@ -1364,7 +1364,7 @@ namespace ACR.JR2K
             {
                 // Sample rate is 24 bits at bytes 8 to 10. Byte 11 is masked off here because it
                 // starts the delay-start field.
-                zz_Return = (BitConverter.ToUInt32(this.zz_SettingsA, 8) & 0x00ffffff);
+                zz_Return = BitConverter.ToUInt32(this.zz_SettingsA, (int)ESettingsAIndex.SamplePeriod) & 0x00ffffff;
             }
             catch (Exception ex)
             {
@@ -1381,7 +1381,7 @@ namespace ACR.JR2K
             try
             {
                 // Delay start is 24 bits at bytes 11 to 13. Byte 14 is read and masked off.
-                zz_Return = (BitConverter.ToUInt32(this.zz_SettingsA, 11) & 0x00ffffff);
+                zz_Return = BitConverter.ToUInt32(this.zz_SettingsA, (int)ESettingsAIndex.DelayStart) & 0x00ffffff;
             }
             catch (Exception ex)
             {
@@ -1400,7 +1400,7 @@ namespace ACR.JR2K
                 // Reads bytes 15 to 64 of SettingsA, so the packet must be at least 65 bytes.
                 // Whitespace is trimmed before nulls, so spaces that sit in front of null padding
                 // stay in the result.
-                zz_Return = Encoding.Unicode.GetString(this.zz_SettingsA, 15, (this.zz_LoggerTitleMaxByteLength / 2)).Trim().Trim(new char[] { '\0' });
+                zz_Return = Encoding.Unicode.GetString(this.zz_SettingsA, (int)ESettingsAIndex.LoggerTitlePart1, this.zz_LoggerTitleMaxByteLength / 2).Trim().Trim(new char[] { '\0' });
             }
             catch (Exception ex)
             {
@@ -1417,7 +1417,7 @@ namespace ACR.JR2K
             {
                 // Reads bytes 2 to 51 of SettingsB. The SWF block count follows directly at bytes
                 // 52 and 53.
-                zz_Return = Encoding.Unicode.GetString(this.zz_SettingsB, 2, (this.zz_LoggerTitleMaxByteLength / 2)).Trim().Trim(new char[] { '\0' });
+                zz_Return = Encoding.Unicode.GetString(this.zz_SettingsB, (int)ESettingsBIndex.LoggerTitlePart2, this.zz_LoggerTitleMaxByteLength / 2).Trim().Trim(new char[] { '\0' });
             }
             catch (Exception ex)
             {
@@ -1433,7 +1433,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = BitConverter.ToUInt16(this.zz_SettingsB, 52);
+                zz_Return = BitConverter.ToUInt16(this.zz_SettingsB, (int)ESettingsBIndex.SWFBlocks);
             }
             catch (Exception ex)
             {
@@ -1450,7 +1450,7 @@ namespace ACR.JR2K
             try
             {
                 // Reads bytes 2 to 61 of the channel title packet.
-                zz_Return = Encoding.Unicode.GetString(this.zz_ChannelTitle, 2, this.zz_ChannelTitleMaxByteLength).Trim().Trim(new char[] { '\0' });
+                zz_Return = Encoding.Unicode.GetString(this.zz_ChannelTitle, (int)EChannelTitleIndex.ChannelTitle, this.zz_ChannelTitleMaxByteLength).Trim().Trim(new char[] { '\0' });
             }
             catch (Exception ex)
             {
@@ -1471,19 +1471,19 @@ namespace ACR.JR2K
             try
             {
 
-                int Year = DecodeBCD(this.zz_ClockSettings[2]) + 2000;
+                int Year = DecodeBCD(this.zz_ClockSettings[(int)EClockSettingsIndex.Year]) + 2000;
 
-                int Month = DecodeBCD(this.zz_ClockSettings[3]);
+                int Month = DecodeBCD(this.zz_ClockSettings[(int)EClockSettingsIndex.Month]);
 
 
 
-                int Day = DecodeBCD(this.zz_ClockSettings[4]);
+                int Day = DecodeBCD(this.zz_ClockSettings[(int)EClockSettingsIndex.Day]);
 
-                int Hour = DecodeBCD(this.zz_ClockSettings[6]);
+                int Hour = DecodeBCD(this.zz_ClockSettings[(int)EClockSettingsIndex.Hour]);
 
-                int Minute = DecodeBCD(this.zz_ClockSettings[7]);
+                int Minute = DecodeBCD(this.zz_ClockSettings[(int)EClockSettingsIndex.Minute]);
 
-                int Second = DecodeBCD(this.zz_ClockSettings[8]);
+                int Second = DecodeBCD(this.zz_ClockSettings[(int)EClockSettingsIndex.Second]);
 
                 zz_Return = new DateTime(Year, Month, Day, Hour, Minute, Second);
             }
@@ -1505,7 +1505,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = BitConverter.ToUInt16(this.zz_ClockSettings, 9);
+                zz_Return = BitConverter.ToUInt16(this.zz_ClockSettings, (int)EClockSettingsIndex.TestingFirstDataBlock);
             }
             catch (Exception ex)
             {
@@ -1521,7 +1521,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = this.zz_ClockSettings[11];
+                zz_Return = this.zz_ClockSettings[(int)EClockSettingsIndex.TestingFirstDataPage];
             }
             catch (Exception ex)
             {
@@ -1537,7 +1537,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = BitConverter.ToUInt16(this.zz_ClockSettings, 13);
+                zz_Return = BitConverter.ToUInt16(this.zz_ClockSettings, (int)EClockSettingsIndex.TestingCurrentDataBlock);
             }
             catch (Exception ex)
             {
@@ -1553,7 +1553,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = this.zz_ClockSettings[15];
+                zz_Return = this.zz_ClockSettings[(int)EClockSettingsIndex.TestingCurrentDataPage];
             }
             catch (Exception ex)
             {
@@ -1570,7 +1570,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = this.zz_ClockSettings[16];
+                zz_Return = this.zz_ClockSettings[(int)EClockSettingsIndex.TestingDataBlocksInFile];
             }
             catch (Exception ex)
             {
@@ -1586,7 +1586,7 @@ namespace ACR.JR2K
 
             try
             {
-                zz_Return = BitConverter.ToUInt16(this.zz_ClockSettings, 17);
+                zz_Return = BitConverter.ToUInt16(this.zz_ClockSettings, (int)EClockSettingsIndex.TestingMaxDataBlocksPerFile);
             }
             catch (Exception ex)
             {
@@ -1673,7 +1673,7 @@ namespace ACR.JR2K
                             {
                                 tries = this.Retries + 1;
                             }
-                            else if (zz_RetBuff[2] != (byte)EBasicResponseCodes.FileSystemBusy)
+                            else if (zz_RetBuff[(int)EBasicResponseIndex.Response] != (byte)EBasicResponseCodes.FileSystemBusy)
                             {
                                 tries = this.Retries + 1;
                             }
@@ -1951,13 +1951,13 @@ namespace ACR.JR2K
 
         /// <summary>
         /// Adds the paths of present device interfaces of Interface_Class_Guid whose hardware ID
-        /// contains one of the two VID/PID strings, ignoring case. When aa_IsFindThisPath is given,
+        /// contains one of the two VID/PID strings, ignoring case. When aa_FindThisPath is given,
         /// only a path equal to it (ignoring case) is added, and the search stops there.
         /// Enumeration ends at no-more-items, at a failed detail query, or after 1000 devices.
         /// Exceptions are swallowed, so the list may be partly filled. aa_AdapterList must not be
         /// null.
         /// </summary>
-        public static void GetUSBDevicePaths(ref List<string> aa_AdapterList, string aa_IsFindThisPath = null)
+        public static void GetUSBDevicePaths(ref List<string> aa_AdapterList, string aa_FindThisPath = null)
         {
             try
             {
@@ -2026,14 +2026,14 @@ namespace ACR.JR2K
 
                             // The hardware ID property is a multi-string, and PtrToStringUni stops
                             // at the first null. Only the first ID in the list is matched.
-                            String temp = Marshal.PtrToStringUni(zz_Value);
+                            String hardwareID = Marshal.PtrToStringUni(zz_Value);
                             Marshal.FreeHGlobal(zz_Value);
                             
-                            temp = temp.ToLowerInvariant();
+                            hardwareID = hardwareID.ToLowerInvariant();
                             sDeviceID = sDeviceID.ToLowerInvariant();
                             sDeviceID2 = sDeviceID2.ToLowerInvariant();
 
-                            if (temp.Contains(sDeviceID) || temp.Contains(sDeviceID2))
+                            if (hardwareID.Contains(sDeviceID) || hardwareID.Contains(sDeviceID2))
                             {
                                 interfaceDetailData.cbSize = (uint)Marshal.SizeOf(interfaceDetailData);
                                 JR2KServices.SetupDiGetDeviceInterfaceDetail(hdi, ref interfaceData, System.IntPtr.Zero, 0, ref bufferSize, System.IntPtr.Zero);
@@ -2057,9 +2057,9 @@ namespace ACR.JR2K
                                     String pathName = Marshal.PtrToStringUni(IntPtr.Add(detailDataBuffer, 4));
                                     Marshal.FreeHGlobal(detailDataBuffer);
 
-                                    if (aa_IsFindThisPath != null)
+                                    if (aa_FindThisPath != null)
                                     {
-                                        if (aa_IsFindThisPath.ToLower() == pathName.ToLower())
+                                        if (aa_FindThisPath.ToLower() == pathName.ToLower())
                                         {
                                             aa_AdapterList.Add(pathName);
                                             lastDevice = true;
@@ -2074,7 +2074,6 @@ namespace ACR.JR2K
                                 }
                                 else
                                 {
-                                    UInt32 lastError = (uint)Marshal.GetLastWin32Error();
                                     JR2KServices.SetupDiDestroyDeviceInfoList(hdi);
                                     Marshal.FreeHGlobal(detailDataBuffer);
                                     lastDevice = true;

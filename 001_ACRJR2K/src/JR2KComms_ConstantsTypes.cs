@@ -153,7 +153,7 @@ namespace ACR.JR2K {
 		ReportID = 0,
 		CMD = 1,
 		StartAddress = 2,
-		Unused59 = StartAddress + 4,
+		IsExternal = StartAddress + 4,
 		TotalLength = 65
 	}
 	internal enum EClockSettingsIndex : byte {
