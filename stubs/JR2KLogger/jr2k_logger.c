@@ -1,7 +1,7 @@
 /*
  * STAND-IN for the JR2K USB temperature logger and for the parts of Windows' kernel32.dll and
  * setupapi.dll that JR2KServices imports. It is not the logger's firmware: it emulates one logger
- * from what the comms library (001_ACRJR2K) sends and reads, so the comms code runs on Linux.
+ * from what the comms library (ACRJR2K) sends and reads, so the comms code runs on Linux.
  * Built by tests/JR2K.Tests.csproj as kernel32.dll, with setupapi.dll as a link to the same file.
  *
  * Win32 errors go through errno, which .NET reads for SetLastError imports on Linux.
