@@ -52,8 +52,6 @@ namespace ACR.MelveDor
             // log below never sees zero or a division by zero.
             if (raw == ACREquation.MAX_READING) raw--;
             if (raw == 0) raw++;
-            // If MAX_READING is an integer constant this is integer division and V is only ever 0
-            // or 1; the ratio depends on its declared type.
             double V = raw / ACREquation.MAX_READING;
             // Resistance of the thermistor from the divider ratio with a 10000 fixed resistor,
             // e.g. V = 0.5 gives 10000 and a log of about 9.21.

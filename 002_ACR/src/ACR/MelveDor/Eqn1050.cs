@@ -43,8 +43,6 @@ namespace ACR.MelveDor
         /// </summary>
         public double GetEngVal(UInt16 raw, double? tempComp = null)
         {
-            // Both operands are integers if MAX_READING is, so the quotient is truncated before it
-            // is stored as a double.
             double voltage = (255 * raw) / ACREquation.MAX_READING;
             // Gain from the amplifier stage; CalibrationMid scales it as a percentage, e.g. 10
             // gives a gain 1.1 times larger and a scale 1/1.1 as large.

@@ -46,8 +46,6 @@ namespace ACR.MelveDor
             double  CVj;
             if (tempComp == null) { CVj = _tempComp; } else { CVj = (double)tempComp; }
 
-            // Integer arithmetic here if MAX_READING is an integer, so the voltage steps in whole
-            // units of the 255 scale.
             double voltage = raw*255 / ACREquation.MAX_READING;
             double voltage_scale = (0.00980329 / (39.08115 * (1 + _midCal / 100)));
 

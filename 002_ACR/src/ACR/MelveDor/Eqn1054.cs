@@ -45,7 +45,6 @@ namespace ACR.MelveDor
             double CVj;
             if (tempComp == null) { CVj = _tempComp; } else { CVj = (double)tempComp; }
 
-            // Truncated integer division if MAX_READING is an integer type.
             double voltage = raw * 255 / ACREquation.MAX_READING;
             double voltage_scale = (0.00980329 / (39.08115 * (1 + _midCal / 100)));
          
@@ -66,7 +65,7 @@ namespace ACR.MelveDor
                 diff_amb = ambTemps[index + 1] - amb_low;
                 // Each table step is worth 0.0005 V of cold-junction voltage; index 17 gives
                 // 0.0055 plus the fraction.
-                comp = 0.0005 * ((CVj - amb_low) / diff_amb - (17 - (double)index)) + 0.0055;
+                comp = 0.0005 * ((CVj - amb_low) / diff_amb - (17 - index)) + 0.0055;
             }
 
             //Based on function ManipulatedVoltage

@@ -97,19 +97,19 @@ namespace ACR.MelveDor
             // the same factor: -20 for the cold blend below 25 degrees, 25 for the warm one above.
             if (_tempComp < 25)
             {
-                double a = (double)(5 - _tempComp) * 8.3555986E-06 + (double)(_tempComp - 25) * 105.90777;
-                double b = (double)(5 - _tempComp) * ((double)-0.0028048472) + (double)(_tempComp - 25) * ((double)-0.0010680124);
-                double c = (double)(5 - _tempComp) * ((double)-0.2712569) + (double)(_tempComp - 25) * ((double)-0.52397225);
-                double d = (double)(5 - _tempComp) * 105.90777 + (double)(_tempComp - 25) * 110.77033;
+                double a = (5 - _tempComp) * 8.3555986E-06 + (_tempComp - 25) * 105.90777;
+                double b = (5 - _tempComp) * -0.0028048472 + (_tempComp - 25) * -0.0010680124;
+                double c = (5 - _tempComp) * -0.2712569 + (_tempComp - 25) * -0.52397225;
+                double d = (5 - _tempComp) * 105.90777 + (_tempComp - 25) * 110.77033;
 
                 root = ACREquation.FindPolynomialRoot(new double[] { a, b, c, d }, -20 * eng, expectedTopRHTemp, expectedBottomRHTemp);
             }
             else if (_tempComp > 25)
             {
-                double a = (double)(_tempComp - 25) * 1.9628992E-06 + (double)(50 - _tempComp) * 8.3555986E-06;
-                double b = (double)(_tempComp - 25) * ((double)-0.0014879343) + (double)(50 - _tempComp) * ((double)-0.0028048472);
-                double c = (double)(_tempComp - 25) * ((double)-0.22214237) + (double)(50 - _tempComp) * ((double)-0.2712569);
-                double d = (double)(_tempComp - 25) * 94.169536 + (double)(50 - _tempComp) * 105.90777;
+                double a = (_tempComp - 25) * 1.9628992E-06 + (50 - _tempComp) * 8.3555986E-06;
+                double b = (_tempComp - 25) * -0.0014879343 + (50 - _tempComp) * -0.0028048472;
+                double c = (_tempComp - 25) * -0.22214237 + (50 - _tempComp) * -0.2712569;
+                double d = (_tempComp - 25) * 94.169536 + (50 - _tempComp) * 105.90777;
                 root = ACREquation.FindPolynomialRoot(new double[] { a, b, c, d }, 25 * eng, expectedTopRHTemp, expectedBottomRHTemp);
             }
             else

@@ -49,34 +49,33 @@ namespace ACR.MelveDor
             double RST = 2480;
             double R53 = 2000;
             double R1 = 10;
-            double Vin_noise = 0;
+            double CJVoltage = 0;
             double RefElectOffset = 0;
             double Temp = 0;
             // Non-inverting amplifier gain, 191/4.99 + 1, about 39.28.
-            double Vin = ((R55 / R2) + 1);
+            double gain = ((R55 / R2) + 1);
             // Divider ratio 10/2010, about 0.004975.
             double Vdiv = (R1 / (R1 + R53));
-            double raw1asmilivolts;
+            double rawFraction;
 
-            double CJTempInMilivolts;
+            double CJTemp;
 
-            // Integer division if MAX_READING is an integer, leaving only 0 or 1.
-            raw1asmilivolts = raw / ACREquation.MAX_READING;
+            rawFraction = raw / ACREquation.MAX_READING;
 
             if (tempComp == null)
-                CJTempInMilivolts = _tempComp;
+                CJTemp = _tempComp;
             else
-                CJTempInMilivolts = (double)tempComp;
+                CJTemp = (double)tempComp;
 
             // CalibrationHigh acts as a fine offset worth 1/256 of CalibrationLow.
             double offsets = _lowCal + (_highCal / 256);
 
-            RefElectOffset = (raw1asmilivolts*RST) / Vin - Vdiv * RST;
+            RefElectOffset = (rawFraction*RST) / gain - Vdiv * RST;
             RefElectOffset = (RefElectOffset*1000/(1 - Vdiv)) * (1 + (1.5 + _midCal) / 50);
             RefElectOffset = RefElectOffset + offsets * 275;
             // Cold-junction temperature converted to an equivalent value that is added back below.
-            Vin_noise = ACREquation.EvalPolynomial(new double[] { 2.71443176145E-21, -1.25068871393E-17, 2.55744251786E-14, -3.31465196389E-11, 3.22028823036E-08, -2.32477968689E-05, 0.012593428974, 5.403133086, 0 }, CJTempInMilivolts);
-            Temp = RefElectOffset + Vin_noise;
+            CJVoltage = ACREquation.EvalPolynomial(new double[] { 2.71443176145E-21, -1.25068871393E-17, 2.55744251786E-14, -3.31465196389E-11, 3.22028823036E-08, -2.32477968689E-05, 0.012593428974, 5.403133086, 0 }, CJTemp);
+            Temp = RefElectOffset + CJVoltage;
 
             // Each range picks the polynomial fitted to that span; inputs below -235 give 0.
             if ((Temp >= -235) && (Temp <= 1875))
@@ -115,7 +114,7 @@ namespace ACR.MelveDor
             // applies above 10757, between 10757 and 18693 (beyond its 1760 degree limit).
             if (eng < 250) {
 
-                Nullable<double> root =  (ACREquation.FindPolynomialRoot(new double[] { 2.7978626E-27, -2.34181944E-23, 8.2302788E-20, -1.59085941E-16, 1.88821343E-13, -1.52248592E-10, 1.0223743E-07, -8.00504062E-05, 0.18494946, 0 }, eng, -235, 10757));
+                Nullable<double> root = ACREquation.FindPolynomialRoot(new double[] { 2.7978626E-27, -2.34181944E-23, 8.2302788E-20, -1.59085941E-16, 1.88821343E-13, -1.52248592E-10, 1.0223743E-07, -8.00504062E-05, 0.18494946, 0 }, eng, -235, 10757);
                 if (root != null)
                 {
                     // If no root is found the value stays 0.
@@ -124,7 +123,7 @@ namespace ACR.MelveDor
             }
             else if (eng < 1100) { 
                     
-                 Nullable<double> root = (ACREquation.FindPolynomialRoot(new double[] { 8.211272125E-36, -1.447379511E-31, 2.183475087E-26, -1.2916375E-21, 3.187963771E-17, -4.163257839E-13, 3.145945973E-09, -1.534713402E-05, 0.1466298863, 12.91507177 }, eng, -235, 10757));
+                 Nullable<double> root = ACREquation.FindPolynomialRoot(new double[] { 8.211272125E-36, -1.447379511E-31, 2.183475087E-26, -1.2916375E-21, 3.187963771E-17, -4.163257839E-13, 3.145945973E-09, -1.534713402E-05, 0.1466298863, 12.91507177 }, eng, -235, 10757);
                 if (root != null)
                 {
                     RefElectOffset = (double)root;
@@ -132,7 +131,7 @@ namespace ACR.MelveDor
             }
             else
             {
-                Nullable<double> root = (ACREquation.FindPolynomialRoot(new double[] { 2.08161889E-19, -1.441693666E-14, 4.719686976E-10, -8.536869453E-06, 0.1621573104, -80.87801117 }, eng, 10757, 18693));
+                Nullable<double> root = ACREquation.FindPolynomialRoot(new double[] { 2.08161889E-19, -1.441693666E-14, 4.719686976E-10, -8.536869453E-06, 0.1621573104, -80.87801117 }, eng, 10757, 18693);
                 if (root != null)
                 {
                     RefElectOffset = (double)root;
@@ -140,21 +139,21 @@ namespace ACR.MelveDor
             }
 
             //CJtemperature Calc
-            double Vin_noise = ACREquation.EvalPolynomial(new double[] { 2.71443176145E-21, -1.25068871393E-17, 2.55744251786E-14, -3.31465196389E-11, 3.22028823036E-08, -2.32477968689E-05, 0.012593428974, 5.403133086, 0 }, _tempComp);
-            double Vxducer = RefElectOffset - Vin_noise;
+            double CJVoltage = ACREquation.EvalPolynomial(new double[] { 2.71443176145E-21, -1.25068871393E-17, 2.55744251786E-14, -3.31465196389E-11, 3.22028823036E-08, -2.32477968689E-05, 0.012593428974, 5.403133086, 0 }, _tempComp);
+            double Vxducer = RefElectOffset - CJVoltage;
             double R55 = 191;
             double R2 = 4.99;
             double RST = 2480;
             double R53 = 2000;
             double R1 = 10;
 
-            double Vin = (R55 / R2) + 1;
+            double gain = (R55 / R2) + 1;
             double Vdiv = R1 / (R1 + R53);
             double offsets = _lowCal + _highCal / 256;
 
             // Reverses the network, gain and offsets of GetEngVal; the cast is unchecked and not
             // clamped.
-            return (UInt16)(((((Vxducer - offsets * 275) * (1 - Vdiv)) / (1000 * (1 + (1.5 + _midCal) / 50))) + Vdiv * RST) * Vin / RST * ACREquation.MAX_READING);
+            return (UInt16)(((((Vxducer - offsets * 275) * (1 - Vdiv)) / (1000 * (1 + (1.5 + _midCal) / 50))) + Vdiv * RST) * gain / RST * ACREquation.MAX_READING);
         }
     }
 

@@ -1,11 +1,5 @@
 using System;
-using System.Windows;
-using System.Windows.Controls;
 using ACR.ACRCommon;
-using System.IO.Compression;
-using System.Runtime.InteropServices;
-using System.Security.Cryptography;
-using System.Windows.Forms;
 
 namespace ACR.MelveDor
 {
@@ -106,10 +100,10 @@ namespace ACR.MelveDor
         /// </summary>
         private static double InverseKelvin(double lowVal, double midVal, double hiVal, double r)
         {
-            double value = 0.012039 * (lowVal - midVal) - 0.003679 * (lowVal - hiVal);
-            double value_ = 0.8453831 * (lowVal - midVal) - 288.5743 * value;
-            double correctionValue = lowVal - 1122.667 * value - 10.39323 * value_;
-            return (value * r * r + value_) * r + correctionValue;
+            double c3 = 0.012039 * (lowVal - midVal) - 0.003679 * (lowVal - hiVal);
+            double c2 = 0.8453831 * (lowVal - midVal) - 288.5743 * c3;
+            double c1 = lowVal - 1122.667 * c3 - 10.39323 * c2;
+            return (c3 * r * r + c2) * r + c1;
         }
 
         public double CalibrationLow { get { return _calLow; } set { _calLow = value; } }
@@ -138,16 +132,16 @@ namespace ACR.MelveDor
             if(eng >= hiVal)
             {
                 raw = 127;
-                double diff_= Math.Abs(eng - hiVal);
+                double diff = Math.Abs(eng - hiVal);
 
                 // The loop never visits 0, so the lowest raw value this branch can return is 1.
                 for (ushort i = 126; i > 0; i--)
                 {
-                    double val_ = GetEngVal(i);
-                    double diff2_ = Math.Abs(eng - val_);
+                    double val = GetEngVal(i);
+                    double diff2 = Math.Abs(eng - val);
 
-                    if (diff_ > diff2_)
-                        diff_ = diff2_;
+                    if (diff > diff2)
+                        diff = diff2;
                     else
                     {
                         raw = (ushort)(i + 1);
@@ -162,15 +156,15 @@ namespace ACR.MelveDor
                 if(eng <= lowVal)
                 {
                     raw = 128;
-                    double diff_ = Math.Abs(eng - lowVal);
+                    double diff = Math.Abs(eng - lowVal);
 
                     for (ushort i = 129; i < 255; i++)
                     {
-                        double val_ = GetEngVal(i);
-                        double diff2_ = Math.Abs(eng - val_);
+                        double val = GetEngVal(i);
+                        double diff2 = Math.Abs(eng - val);
 
-                        if (diff_ > diff2_)
-                            diff_ = diff2_;
+                        if (diff > diff2)
+                            diff = diff2;
                         else
                         {
                             raw = (ushort)(i - 1);
@@ -181,10 +175,10 @@ namespace ACR.MelveDor
                 else
                 {
                     // Between the two midpoint values, the nearer of 127 and 128 is returned.
-                    double diff2_ = Math.Abs(eng - hiVal);
-                    double diff3_ = Math.Abs(eng - lowVal);
+                    double diff2 = Math.Abs(eng - hiVal);
+                    double diff3 = Math.Abs(eng - lowVal);
 
-                    if (diff3_ < diff2_)
+                    if (diff3 < diff2)
                         raw = 128;
                     else
                         raw = 127;
@@ -473,7 +467,7 @@ namespace ACR.MelveDor
             // The inverse of GetEngVal. CalibrationLow is a percent offset of full scale and
             // CalibrationMid a percent gain, and the offset is removed after the gain. Full scale
             // is .255 V, not .200.
-            val = (((eng / (.255 * (1 + (double)(_calMid / 100)))) - ((double)(_calLow / 100))) * 4095);
+            val = (((eng / (.255 * (1 + _calMid / 100))) - (_calLow / 100)) * 4095);
             
             // Clamping before the cast keeps the result within the 12-bit range 0..4095.
             if (val < 0)
@@ -488,7 +482,7 @@ namespace ACR.MelveDor
         {
             // For example, raw 4095 with CalibrationLow 1 and CalibrationMid 2 gives (1 + 0.01) *
             // .255 * 1.02, about .2627. The result is not clamped to MaxValid.
-            double val = (((raw / 4095.0) + ((double)(_calLow / 100))) * .255) * (1 + ((double)(_calMid / 100)));
+            double val = (((raw / 4095.0) + (_calLow / 100)) * .255) * (1 + (_calMid / 100));
 
             return val;
         }
@@ -532,7 +526,7 @@ namespace ACR.MelveDor
 
             // Full scale is 10.225 V, matching MaxValid. Offset and gain are percentages of full
             // scale.
-            val = (((eng / (10.225 * (1 + (double)(_calMid / 100)))) - ((double)(_calLow / 100))) * 4095);
+            val = (((eng / (10.225 * (1 + _calMid / 100))) - (_calLow / 100)) * 4095);
 
             if (val < 0)
                 val = 0;
@@ -544,7 +538,7 @@ namespace ACR.MelveDor
         public double GetEngVal(ushort raw, double? tempComp = null)
         {
             // Raw 2048 with no calibration gives about 5.114 V.
-            double val = (((raw / 4095.0) + (double)(_calLow / 100)) * 10.225) * (1 + (double)(_calMid / 100));
+            double val = (((raw / 4095.0) + (_calLow / 100)) * 10.225) * (1 + _calMid / 100);
 
             return val;
         }
@@ -713,7 +707,7 @@ namespace ACR.MelveDor
 
             // The inverse of GetEngVal: the gain is divided out first, then the offset is
             // subtracted.
-            val = (((eng / (2.5 * (1 + (double)(_calMid / 100)))) - ((double)(_calLow / 100))) * 4095);
+            val = (((eng / (2.5 * (1 + _calMid / 100))) - (_calLow / 100)) * 4095);
 
             if (val < 0)
                 val = 0;
@@ -725,7 +719,7 @@ namespace ACR.MelveDor
 
         public double GetEngVal(ushort raw, double? tempComp = null)
         {
-            double val = (((raw / 4095.0) + ((double)(_calLow / 100))) * 2.5) * (1 + ((double)(_calMid / 100)));
+            double val = (((raw / 4095.0) + (_calLow / 100)) * 2.5) * (1 + (_calMid / 100));
 
             return val;
         }
@@ -769,7 +763,7 @@ namespace ACR.MelveDor
 
             // Full scale is .025 A, so eng is in amps, while MaxValid is 25. A value of 0.0125
             // gives 2047.
-            val = (4095 * ((eng / (.025 * (1 + (double)_calMid / 100))) - (double)(_calLow/100)));
+            val = (4095 * ((eng / (.025 * (1 + _calMid / 100))) - (_calLow/100)));
 
 
             if (val < 0)
@@ -785,7 +779,7 @@ namespace ACR.MelveDor
             double val = ((double)raw)/4095;
 
             // Raw 4095 with no calibration gives 0.025.
-            return (1 + ((double)_calMid / 100)) * .025 * (val + ((double)(_calLow/100)));
+            return (1 + (_calMid / 100)) * .025 * (val + (_calLow/100));
         }
     }
 
@@ -933,8 +927,8 @@ namespace ACR.MelveDor
         {
             // The inverse of the divider, scaled back to MAX_READING. The cast truncates, so a
             // round trip may land one count low.
-            double val = (255 * (double)eng / (double)(10000 + eng)) * ACREquation.MAX_READING / 255;
-            ushort raw = (ushort)((double)val);
+            double val = (255 * eng / (10000 + eng)) * ACREquation.MAX_READING / 255;
+            ushort raw = (ushort)val;
             return raw;
         }
     }
