@@ -636,16 +636,16 @@ namespace ACR.JR2K
                 // indexes from the least significant bit) is set, four more bytes are also dropped
                 // from the end. For a 100-byte blob that gives 94 bytes to inflate, otherwise 98.
                 BitArray blCheck = new BitArray(new byte[] { rawBlob[1] });
-                byte[] crud;
+                byte[] deflateData;
                 if (blCheck[5])
-                    crud = new byte[rawBlob.Length - 6];
+                    deflateData = new byte[rawBlob.Length - 6];
                 else
-                    crud = new byte[rawBlob.Length - 2];
+                    deflateData = new byte[rawBlob.Length - 2];
 
-                Array.Copy(rawBlob, 2, crud, 0, crud.Length);
+                Array.Copy(rawBlob, 2, deflateData, 0, deflateData.Length);
 
                 // uncompress the blob data
-                using (MemoryStream ms = new MemoryStream(crud))
+                using (MemoryStream ms = new MemoryStream(deflateData))
                 {
                     using (var ds = new DeflateStream(ms, CompressionMode.Decompress))
                     {
@@ -1364,41 +1364,41 @@ namespace ACR.JR2K
         {
             // Handlers receive EventData as a string array holding the source ("DLFBuilder." plus
             // the header) and the text.
-            string[] oar = new string[2];
-            oar[0] = "DLFBuilder." + hdr;
-            oar[1] = "ERROR:" + msg;
+            string[] bits = new string[2];
+            bits[0] = "DLFBuilder." + hdr;
+            bits[1] = "ERROR:" + msg;
 
-            PostACRMsg(ACREventTypes.ErrorMsg, oar);
+            PostACRMsg(ACREventTypes.ErrorMsg, bits);
         }
 
         public void ErrMsg(string hdr, System.Exception ex)
         {
-            string[] oar = new string[2];
+            string[] bits = new string[2];
 
-            oar[0] = "DLFBuilder." + hdr;
+            bits[0] = "DLFBuilder." + hdr;
             // The error text is the exception message followed by the location that getErrLine
             // reports.
-            oar[1] = "ERROR:" + ex.Message + " at:" + ACREventArgs.getErrLine(ex);
+            bits[1] = "ERROR:" + ex.Message + " at:" + ACREventArgs.getErrLine(ex);
 
-            PostACRMsg(ACREventTypes.ErrorMsg, oar);
+            PostACRMsg(ACREventTypes.ErrorMsg, bits);
         }
 
         public void DebugMsg(string hdr, string msg)
         {
-            string[] oar = new string[2];
-            oar[0] = "DLFBuilder." + hdr;
-            oar[1] = msg;
+            string[] bits = new string[2];
+            bits[0] = "DLFBuilder." + hdr;
+            bits[1] = msg;
 
-            PostACRMsg(ACREventTypes.DiagnosticMsg, oar);
+            PostACRMsg(ACREventTypes.DiagnosticMsg, bits);
         }
 
         public void StatusMsg(string hdr, string msg)
         {
-            string[] oar = new string[2];
-            oar[0] = "DLFBuilder." + hdr;
-            oar[1] = msg;
+            string[] bits = new string[2];
+            bits[0] = "DLFBuilder." + hdr;
+            bits[1] = msg;
 
-            PostACRMsg(ACREventTypes.Statusmsg, oar);
+            PostACRMsg(ACREventTypes.Statusmsg, bits);
         }
         #endregion
     }

@@ -237,7 +237,7 @@ namespace ACR.JR2K
             SerialNumberUInt = 0;
             CalibrationDateTime = new DateTime(2000, 1, 1, 0, 0, 0);
             FirmwareInfo = 0;
-            ErrorCode = (0);
+            ErrorCode = EErrorCodes.None;
             IsMemoryBusy = false;
             IsWriteProtected = false;
             IsAlarmingFlagged = false;

@@ -123,12 +123,11 @@ namespace ACR.JR2K
 				ls.DependentValuePath = "Value";
 				
 				//Don't do anything with the title, except steal it from the VM
-				var _with1 = ls;
 				//Set Binding for Input to the series' Title
 				Binding BindingChannelTitle = new Binding("ChannelTitle");
 				BindingChannelTitle.Mode = BindingMode.TwoWay;
-				_with1.SetBinding(LineSeries.TitleProperty, BindingChannelTitle);
-				_with1.IsSelectionEnabled = true;
+				ls.SetBinding(LineSeries.TitleProperty, BindingChannelTitle);
+				ls.IsSelectionEnabled = true;
 
 				//Change Y Axis
 				LinearAxis axis = new LinearAxis();

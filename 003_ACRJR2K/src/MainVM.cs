@@ -806,8 +806,8 @@ namespace ACR.JR2K
                                     // validation failure or 500 ms after a communication failure,
                                     // and the window is blocked for that time. Three communication
                                     // failures block it for 1.5 s, plus the device time.
-                                    bool tval = await Task.Run(() => { return ClearLoggerAsync(aa_LoggerVM); });
-                                    if (tval)
+                                    bool succeeded = await Task.Run(() => { return ClearLoggerAsync(aa_LoggerVM); });
+                                    if (succeeded)
                                     {
                                         if (aa_LoggerVM.ValidateSettings())
                                         {
@@ -1031,7 +1031,7 @@ namespace ACR.JR2K
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
 
-                bool tval = await Task.Run(() => { return SetStartStopLoggerAsync(aa_LoggerVM); });
+                bool succeeded = await Task.Run(() => { return SetStartStopLoggerAsync(aa_LoggerVM); });
 
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
@@ -1067,7 +1067,7 @@ namespace ACR.JR2K
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
 
-                bool tval = await Task.Run(() => { return SetStopLoggerAsync(aa_LoggerVM); });
+                bool succeeded = await Task.Run(() => { return SetStopLoggerAsync(aa_LoggerVM); });
 
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
@@ -1101,7 +1101,7 @@ namespace ACR.JR2K
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
 
-                bool tval = await Task.Run(() => { return SetStartLoggerAsync(aa_LoggerVM); });
+                bool succeeded = await Task.Run(() => { return SetStartLoggerAsync(aa_LoggerVM); });
 
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
@@ -1134,7 +1134,7 @@ namespace ACR.JR2K
             if (!aa_LoggerVM.IsLoggerCommunicating)
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
-                bool tval = await Task.Run(() => { return SetRTClockAsync(aa_LoggerVM); });
+                bool succeeded = await Task.Run(() => { return SetRTClockAsync(aa_LoggerVM); });
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
                 aa_LoggerVM.IsLoggerCommunicating = false;
@@ -1164,7 +1164,7 @@ namespace ACR.JR2K
             if (!aa_LoggerVM.IsLoggerCommunicating)
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
-                bool tval = await Task.Run(() => { return SetCalibrationAsync(aa_LoggerVM); });
+                bool succeeded = await Task.Run(() => { return SetCalibrationAsync(aa_LoggerVM); });
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
                 aa_LoggerVM.IsLoggerCommunicating = false;
@@ -1188,7 +1188,7 @@ namespace ACR.JR2K
             if (!aa_LoggerVM.IsLoggerCommunicating)
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
-                bool tval = await Task.Run(() => { return SetSerialNumberAsync(aa_LoggerVM); });
+                bool succeeded = await Task.Run(() => { return SetSerialNumberAsync(aa_LoggerVM); });
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
                 aa_LoggerVM.IsLoggerCommunicating = false;
@@ -1213,7 +1213,7 @@ namespace ACR.JR2K
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
 
-                bool tval = await Task.Run(() => { return SetCreateTRJAsync(aa_LoggerVM); });
+                bool succeeded = await Task.Run(() => { return SetCreateTRJAsync(aa_LoggerVM); });
 
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
@@ -1239,7 +1239,7 @@ namespace ACR.JR2K
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
 
-                bool tval = await Task.Run(() => { return SetChipEraseAsync(aa_LoggerVM); });
+                bool succeeded = await Task.Run(() => { return SetChipEraseAsync(aa_LoggerVM); });
 
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
@@ -1266,7 +1266,7 @@ namespace ACR.JR2K
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
 
-                bool tval = await Task.Run(() => { return SetReAttachUSBAsync(aa_LoggerVM); });
+                bool succeeded = await Task.Run(() => { return SetReAttachUSBAsync(aa_LoggerVM); });
 
                 // The logger is marked undetected, so detection-gated commands stay disabled until
                 // the next DetectLoggers finds it again.
@@ -1364,7 +1364,7 @@ namespace ACR.JR2K
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
 
-                bool tval = await Task.Run(() => { return SetSettingsAAsync(aa_LoggerVM); });
+                bool succeeded = await Task.Run(() => { return SetSettingsAAsync(aa_LoggerVM); });
 
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
@@ -1405,7 +1405,7 @@ namespace ACR.JR2K
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
 
-                bool tval = await Task.Run(() => { return SetSettingsBAsync(aa_LoggerVM); });
+                bool succeeded = await Task.Run(() => { return SetSettingsBAsync(aa_LoggerVM); });
 
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
@@ -1435,7 +1435,7 @@ namespace ACR.JR2K
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
 
-                bool tval = await Task.Run(() => { return SetChannelTitleAsync(aa_LoggerVM); });
+                bool succeeded = await Task.Run(() => { return SetChannelTitleAsync(aa_LoggerVM); });
 
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again

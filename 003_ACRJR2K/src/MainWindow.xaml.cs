@@ -185,7 +185,7 @@ public partial class MainWindow : Window {
 	private void Window_ContentRendered(object sender, EventArgs e) {
 		// Index 1 is the Graphs tab in XAML order. It is shown first until the timer finds a
 		// logger.
-		MainTabControl.SelectedIndex = 1;
+		MainTabControl.SelectedIndex = (int)EMainWindowTabs.e_GraphTab;
 		// The order is: watch for hand-over files, write this launch's arguments, then start
 		// polling for loggers.
 		PrepFileWatchers();

@@ -457,7 +457,7 @@ namespace ACR.JR2K
             // Seconds are truncated to a multiple of 10, for example 37 becomes 30. Rebuilding the
             // DateTime also drops milliseconds and leaves the Kind Unspecified, which ToLocalTime
             // then treats as UTC.
-            ss = (int)(((double)ss / 10.0)) * 10;
+            ss = (int)(ss / 10.0) * 10;
             dt = new DateTime(dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, ss);
             // The rounded value is written back so later redraws and the waiting check use the
             // same instant.
@@ -861,7 +861,7 @@ namespace ACR.JR2K
             {
                 DateTime sd = sp.StartDelay;
                 int ss = sd.Second;
-                ss = (int)(((double)ss / 10.0)) * 10;
+                ss = (int)(ss / 10.0) * 10;
                 sd = new DateTime(sd.Year, sd.Month, sd.Day, sd.Hour, sd.Minute, ss);     // Force the seconds to always be divisible by 10  
                 DebugMsg("dtpStart_Click", "UTCstart:" + sd.ToLongTimeString());
                 UpdateDelayStart(sd);
@@ -1317,7 +1317,7 @@ namespace ACR.JR2K
                                 // Ratio 0 is the bottom of the plot and 1 is the top. Example:
                                 // range 0–40 and limit 10 give ratio 0.25, so the line sits at 75%
                                 // of the series height down from its top.
-                                double ratio = ((double)low - _minRT) / (_maxRT - _minRT);
+                                double ratio = (low - _minRT) / (_maxRT - _minRT);
                                 if (ratio > 1)
                                 {
                                     ratio = 1;
@@ -1346,7 +1346,7 @@ namespace ACR.JR2K
                     {
                         if ((_minRT < high) && (high < _maxRT))
                         {
-                            double ratio = ((double)high - _minRT) / (_maxRT - _minRT);
+                            double ratio = (high - _minRT) / (_maxRT - _minRT);
                             if (ratio > 1)
                             {
                                 ratio = 1;

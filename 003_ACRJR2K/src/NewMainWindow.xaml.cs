@@ -221,7 +221,7 @@ namespace ACR.JR2K
 				if (zz_IsCommandLineSkipSplash == true) {
 					this.zz_HaveOneTimeAutoSwitchedToLogger = true;
 					this.zz_HaveOneTimeAutoSwitchedToGraph = true;
-					MainTab.SelectedIndex = 1;
+					MainTab.SelectedIndex = (int)EMainWindowTabs.e_GraphTab;
 				} else if (Properties.Settings.Default.ShowSplash) {
 					TRJRSplash aScreen = new TRJRSplash();
 					aScreen.Owner = this;
@@ -254,16 +254,16 @@ namespace ACR.JR2K
 				MainVM aVM = this.DataContext as MainVM;
 				switch (splash.Result) {
 					case (int)TRJRResults.SelectedANewLogger:
-						this.MainTab.SelectedIndex = 0;
+						this.MainTab.SelectedIndex = (int)EMainWindowTabs.e_LoggerTab;
 						aVM.SelectedLoggerViewModel = splash.SelectedLogger;
 						break;
 					case (int)TRJRResults.DisplayAGraph:
-						this.MainTab.SelectedIndex = 1;
+						this.MainTab.SelectedIndex = (int)EMainWindowTabs.e_GraphTab;
 						// The handlers called here ignore their event args, so null is passed.
 						this.btnLoadFile_Click(this, null);
 						break;
 					case (int)TRJRResults.DownLoadFromNewLogger:
-						this.MainTab.SelectedIndex = 0;
+						this.MainTab.SelectedIndex = (int)EMainWindowTabs.e_LoggerTab;
 						aVM.SelectedLoggerViewModel = splash.SelectedLogger;
 						// Setting the list box selection raises SelectionChanged, which updates
 						// _lastValidLoggerIndex, and btnDownload_Click reads that index.
@@ -282,7 +282,7 @@ namespace ACR.JR2K
 		{ // needed if long startup is expected
 			// Defaults to the graph tab unless the splash or the command line already chose a tab.
 			if (!zz_HaveOneTimeAutoSwitchedToGraph) {
-				MainTab.SelectedIndex = 1;
+				MainTab.SelectedIndex = (int)EMainWindowTabs.e_GraphTab;
 			}
 			// Old command line files are cleared before this run's arguments are written. The
 			// timer starts last, after the first render.
@@ -303,18 +303,18 @@ namespace ACR.JR2K
 				// Each automatic switch happens at most once. Its flag is set only when the switch
 				// actually occurs.
 				if (!zz_HaveOneTimeAutoSwitchedToGraph) { // if no loggers, switch to graph view
-					if (aMainVM.LoggerViewModels.Count < 1 && MainTab.SelectedIndex != 1) {
+					if (aMainVM.LoggerViewModels.Count < 1 && MainTab.SelectedIndex != (int)EMainWindowTabs.e_GraphTab) {
 						zz_HaveOneTimeAutoSwitchedToGraph = true;
-						MainTab.SelectedIndex = 1;
+						MainTab.SelectedIndex = (int)EMainWindowTabs.e_GraphTab;
 					}
 				}
 				if (!zz_HaveOneTimeAutoSwitchedToLogger) { // if there are any loggers, switch to logger view
-					if (aMainVM.LoggerViewModels.Count > 0 && MainTab.SelectedIndex != 0) {
+					if (aMainVM.LoggerViewModels.Count > 0 && MainTab.SelectedIndex != (int)EMainWindowTabs.e_LoggerTab) {
 						zz_HaveOneTimeAutoSwitchedToLogger = true;
-						MainTab.SelectedIndex = 0;
+						MainTab.SelectedIndex = (int)EMainWindowTabs.e_LoggerTab;
 					}
 				}
-				if (MainTab.SelectedIndex == 0) { // this accounts for use of the hardware detection dialog
+				if (MainTab.SelectedIndex == (int)EMainWindowTabs.e_LoggerTab) { // this accounts for use of the hardware detection dialog
 					btnGraphView.IsChecked = false;
 					btnLoggerView.IsChecked = true;
 					this.GraphButtonBar.Visibility = Visibility.Collapsed; // may have collapsed gr
@@ -440,11 +440,11 @@ namespace ACR.JR2K
 
 		private void LoggerView_Click(object sender, RoutedEventArgs e)
 		{
-			this.MainTab.SelectedIndex = 0;
+			this.MainTab.SelectedIndex = (int)EMainWindowTabs.e_LoggerTab;
 		}
 		private void GraphView_Click(object sender, RoutedEventArgs e)
 		{
-			this.MainTab.SelectedIndex = 1;
+			this.MainTab.SelectedIndex = (int)EMainWindowTabs.e_GraphTab;
 		}
 		#region Core Command implementation
 		/// <summary>
@@ -812,7 +812,7 @@ namespace ACR.JR2K
 		private void Section_Loaded(object sender, RoutedEventArgs e)
 		{
 			Section s = sender as Section;
-			if ((object)s != null) {
+			if (s != null) {
 				s.BringIntoView();
 			}
 		}
@@ -857,8 +857,8 @@ namespace ACR.JR2K
 		private void FileOpenedFocus()
 		{
 			try {
-				if (this.MainTab.SelectedIndex != 1) {
-					this.MainTab.SelectedIndex = 1;
+				if (this.MainTab.SelectedIndex != (int)EMainWindowTabs.e_GraphTab) {
+					this.MainTab.SelectedIndex = (int)EMainWindowTabs.e_GraphTab;
 					zz_HaveOneTimeAutoSwitchedToGraph = true;
 				}
 				int index = this.GraphViewModelsListBox.Items.Count - 1;
@@ -871,7 +871,7 @@ namespace ACR.JR2K
 				Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(delegate {
 				}));
 				ListBoxItem lbi = (ListBoxItem)this.GraphViewModelsListBox.ItemContainerGenerator.ContainerFromIndex(index);
-				if ((object)lbi != null) {
+				if (lbi != null) {
 					lbi.Focus();
 				}
 			} catch (Exception ex) {
@@ -884,7 +884,7 @@ namespace ACR.JR2K
 			e.Handled = true;
 			e.CanExecute = false;
 			// Close needs the graph tab and at least one graph.
-			if (MainTab.SelectedIndex == 1 && GraphViewModelsListBox.Items.Count > 0 && _lastValidGraphIndex >= 0) {
+			if (MainTab.SelectedIndex == (int)EMainWindowTabs.e_GraphTab && GraphViewModelsListBox.Items.Count > 0 && _lastValidGraphIndex >= 0) {
 				e.CanExecute = true;
 			}
 		}
@@ -930,7 +930,7 @@ namespace ACR.JR2K
 					// On the graph tab, the Canvas of the selected graph is printed. It is rotated
 					// 90 degrees onto a portrait page, then its transform and layout are restored.
 					// If no Canvas is found, the whole window is printed.
-					if (MainTab.SelectedIndex == 1) {
+					if (MainTab.SelectedIndex == (int)EMainWindowTabs.e_GraphTab) {
 						if (GraphViewModelsListBox.Items.Count > 0) {
 							myVerticalVisual = VisualTreeFunctions.FindVisualChild<Canvas>(this.GraphViewModelsListBox.ItemContainerGenerator.ContainerFromIndex(this.GraphViewModelsListBox.SelectedIndex));
 						}
@@ -992,7 +992,7 @@ namespace ACR.JR2K
 			bool result = false;
 			try {
 				// Undo is offered only on the graph tab with a graph selected.
-				result = (this.MainTab.SelectedIndex == 1) && (this.GraphViewModelsListBox.SelectedItem != null);
+				result = (this.MainTab.SelectedIndex == (int)EMainWindowTabs.e_GraphTab) && (this.GraphViewModelsListBox.SelectedItem != null);
 			} catch (Exception ex) {
 				this.ErrMsg("IsUndoLastZoomCapable", ex);
 			}
@@ -1401,7 +1401,7 @@ namespace ACR.JR2K
 		#region SaveCommand
 		private void SaveCommand_Execute(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
 		{
-			if (MainTab.SelectedIndex == 1 && GraphViewModelsListBox.Items.Count > 0) {
+			if (MainTab.SelectedIndex == (int)EMainWindowTabs.e_GraphTab && GraphViewModelsListBox.Items.Count > 0) {
 				// When nothing was ever selected, selecting item 0 raises SelectionChanged, which
 				// sets _lastValidGraphIndex to 0 before it is read below.
 				if (this._lastValidGraphIndex < 0) {
@@ -1428,7 +1428,7 @@ namespace ACR.JR2K
 		{
 			e.Handled = true;
 			e.CanExecute = false;
-			if (MainTab.SelectedIndex == 1 && GraphViewModelsListBox.Items.Count > 0) {
+			if (MainTab.SelectedIndex == (int)EMainWindowTabs.e_GraphTab && GraphViewModelsListBox.Items.Count > 0) {
 				e.CanExecute = true;
 				var index = this._lastValidGraphIndex;
 				if (index < 0) {
@@ -1447,7 +1447,7 @@ namespace ACR.JR2K
 		private void SaveAsCommand_Execute(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
 		{
 			bool bResult = false;
-			if (MainTab.SelectedIndex == 1 && GraphViewModelsListBox.Items.Count > 0) {
+			if (MainTab.SelectedIndex == (int)EMainWindowTabs.e_GraphTab && GraphViewModelsListBox.Items.Count > 0) {
 				var index = this._lastValidGraphIndex;
 				if (index < 0) {
 					index = 0;
@@ -1504,7 +1504,7 @@ namespace ACR.JR2K
 		{
 			e.Handled = true;
 			e.CanExecute = false;
-			if (MainTab.SelectedIndex == 1 && GraphViewModelsListBox.Items.Count > 0) {
+			if (MainTab.SelectedIndex == (int)EMainWindowTabs.e_GraphTab && GraphViewModelsListBox.Items.Count > 0) {
 				e.CanExecute = true;
 			}
 		}
