@@ -1591,7 +1591,7 @@ namespace ACR.JR2K
                 this.ACREventAbove(this, e);
             }
         }
-        private void OnACREVentBelow(ACREventArgs e)
+        private void OnACREventBelow(ACREventArgs e)
         {
             if (this.ACREventBelow != null)
             {
@@ -1607,7 +1607,7 @@ namespace ACR.JR2K
             {
                 OnPropertyChanged("TimeRange");
             }
-            this.OnACREVentBelow(e);
+            this.OnACREventBelow(e);
         }
 
         public void ACREventListenerBelow(Object sender, ACREventArgs e)

@@ -625,7 +625,7 @@ namespace ACR.JR2K
         /// Runs on a worker thread. Each single command sends one read and parses only if the reply
         /// buffer was filled. Any other command value is the Get All path: it resets the settings,
         /// then reads five blocks in order. Only the PrimeSettings read decides the result; the
-        /// later four blocks are parsed whether or not their reads succeeded.
+        /// later four blocks are parsed whether or not their reads t_Succeeded.
         /// </summary>
         private Boolean GetStatusAsync(LoggerVM aa_LoggerVM,EHidCommand aa_HidCommand)
         {
@@ -806,8 +806,8 @@ namespace ACR.JR2K
                                     // validation failure or 500 ms after a communication failure,
                                     // and the window is blocked for that time. Three communication
                                     // failures block it for 1.5 s, plus the device time.
-                                    bool succeeded = await Task.Run(() => { return ClearLoggerAsync(aa_LoggerVM); });
-                                    if (succeeded)
+                                    bool t_Succeeded = await Task.Run(() => { return ClearLoggerAsync(aa_LoggerVM); });
+                                    if (t_Succeeded)
                                     {
                                         if (aa_LoggerVM.ValidateSettings())
                                         {
@@ -908,7 +908,7 @@ namespace ACR.JR2K
         {
             // Runs on a worker thread. The order is: stop logging if it is active, then SettingsA,
             // SettingsB, channel title, clock and calibration, then start logging. Each write runs
-            // only if the one before it succeeded, and the first failure is logged by name.
+            // only if the one before it t_Succeeded, and the first failure is logged by name.
             Boolean success = false;
             Boolean t_IsUsingDelay = false;
             if (UseAbsoluteStartTime)
@@ -1009,7 +1009,7 @@ namespace ACR.JR2K
             {
                 this.ErrMsg("ClearLoggerAsync(" + aa_LoggerVM.SerialNumber + ")", "Failed to set SettingsA");
             }
-            // RTNextDT is reset to now after every attempt, whether it succeeded or failed.
+            // RTNextDT is reset to now after every attempt, whether it t_Succeeded or failed.
             aa_LoggerVM.RTNextDT = DateTime.UtcNow;
             aa_LoggerVM.IsAvailable = aa_LoggerVM.LoggerComms.GetIsAttached();
             // One memo is sent per attempt, so three retries in ClearLogger can show three Error
@@ -1031,7 +1031,7 @@ namespace ACR.JR2K
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
 
-                bool succeeded = await Task.Run(() => { return SetStartStopLoggerAsync(aa_LoggerVM); });
+                bool t_Succeeded = await Task.Run(() => { return SetStartStopLoggerAsync(aa_LoggerVM); });
 
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
@@ -1041,20 +1041,20 @@ namespace ACR.JR2K
         private Boolean SetStartStopLoggerAsync(LoggerVM aa_LoggerVM)
         {
             Boolean success = false;
-            String t_T = "StartStop";
+            String t_Action = "StartStop";
             // Only LOGGING counts as running, so DELAYSTART or any other state sends a start.
             if ((aa_LoggerVM.LoggingState == ELoggingStates.Logging))
             {
-                t_T = "Stop ";
+                t_Action = "Stop ";
                 success = aa_LoggerVM.LoggerComms.SetStartStopLogger(false);
             }
             else
             {
-                t_T = "Start ";
+                t_Action = "Start ";
                 success = aa_LoggerVM.LoggerComms.SetStartStopLogger(true);
             }
             aa_LoggerVM.IsAvailable = aa_LoggerVM.LoggerComms.GetIsAttached();
-            this.SendMemo(String.Format("Set {0}Logger : {1}.", t_T, success), success ? EMediatedMessageTypes.Success : EMediatedMessageTypes.Error);
+            this.SendMemo(String.Format("Set {0}Logger : {1}.", t_Action, success), success ? EMediatedMessageTypes.Success : EMediatedMessageTypes.Error);
             return success;
         }
         #endregion
@@ -1067,7 +1067,7 @@ namespace ACR.JR2K
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
 
-                bool succeeded = await Task.Run(() => { return SetStopLoggerAsync(aa_LoggerVM); });
+                bool t_Succeeded = await Task.Run(() => { return SetStopLoggerAsync(aa_LoggerVM); });
 
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
@@ -1079,16 +1079,16 @@ namespace ACR.JR2K
             // Starts as true, so a logger that is not LOGGING counts as already stopped. A memo is
             // sent only on failure, and it is marked Unconfirmed.
             Boolean success = true;
-            String t_T = "Stop ";
+            String t_Action = "Stop ";
             if ((aa_LoggerVM.LoggingState == ELoggingStates.Logging))
             {
-                t_T = "Stop ";
+                t_Action = "Stop ";
                 success = aa_LoggerVM.LoggerComms.SetStartStopLogger(false);
             }
             aa_LoggerVM.IsAvailable = aa_LoggerVM.LoggerComms.GetIsAttached();
             if ((!success))
             {
-                this.SendMemo(String.Format("Set {0}Logger : {1}.", t_T, success), EMediatedMessageTypes.Unconfirmed);
+                this.SendMemo(String.Format("Set {0}Logger : {1}.", t_Action, success), EMediatedMessageTypes.Unconfirmed);
             }
             return success;
         }
@@ -1101,7 +1101,7 @@ namespace ACR.JR2K
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
 
-                bool succeeded = await Task.Run(() => { return SetStartLoggerAsync(aa_LoggerVM); });
+                bool t_Succeeded = await Task.Run(() => { return SetStartLoggerAsync(aa_LoggerVM); });
 
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
@@ -1113,16 +1113,16 @@ namespace ACR.JR2K
             // Any state other than LOGGING sends a start. A memo is sent only on failure, and it
             // is marked Unconfirmed.
             Boolean success = true;
-            String t_T = "Start ";
+            String t_Action = "Start ";
             if ((aa_LoggerVM.LoggingState != ELoggingStates.Logging))
             {
-                t_T = "Start ";
+                t_Action = "Start ";
                 success = aa_LoggerVM.LoggerComms.SetStartStopLogger(true);
             }
             aa_LoggerVM.IsAvailable = aa_LoggerVM.LoggerComms.GetIsAttached();
             if ((!success))
             {
-                this.SendMemo(String.Format("Set {0}Logger : {1}.", t_T, success), EMediatedMessageTypes.Unconfirmed);
+                this.SendMemo(String.Format("Set {0}Logger : {1}.", t_Action, success), EMediatedMessageTypes.Unconfirmed);
             }
             return success;
         }
@@ -1134,7 +1134,7 @@ namespace ACR.JR2K
             if (!aa_LoggerVM.IsLoggerCommunicating)
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
-                bool succeeded = await Task.Run(() => { return SetRTClockAsync(aa_LoggerVM); });
+                bool t_Succeeded = await Task.Run(() => { return SetRTClockAsync(aa_LoggerVM); });
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
                 aa_LoggerVM.IsLoggerCommunicating = false;
@@ -1164,7 +1164,7 @@ namespace ACR.JR2K
             if (!aa_LoggerVM.IsLoggerCommunicating)
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
-                bool succeeded = await Task.Run(() => { return SetCalibrationAsync(aa_LoggerVM); });
+                bool t_Succeeded = await Task.Run(() => { return SetCalibrationAsync(aa_LoggerVM); });
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
                 aa_LoggerVM.IsLoggerCommunicating = false;
@@ -1188,7 +1188,7 @@ namespace ACR.JR2K
             if (!aa_LoggerVM.IsLoggerCommunicating)
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
-                bool succeeded = await Task.Run(() => { return SetSerialNumberAsync(aa_LoggerVM); });
+                bool t_Succeeded = await Task.Run(() => { return SetSerialNumberAsync(aa_LoggerVM); });
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
                 aa_LoggerVM.IsLoggerCommunicating = false;
@@ -1213,7 +1213,7 @@ namespace ACR.JR2K
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
 
-                bool succeeded = await Task.Run(() => { return SetCreateTRJAsync(aa_LoggerVM); });
+                bool t_Succeeded = await Task.Run(() => { return SetCreateTRJAsync(aa_LoggerVM); });
 
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
@@ -1239,7 +1239,7 @@ namespace ACR.JR2K
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
 
-                bool succeeded = await Task.Run(() => { return SetChipEraseAsync(aa_LoggerVM); });
+                bool t_Succeeded = await Task.Run(() => { return SetChipEraseAsync(aa_LoggerVM); });
 
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
@@ -1266,7 +1266,7 @@ namespace ACR.JR2K
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
 
-                bool succeeded = await Task.Run(() => { return SetReAttachUSBAsync(aa_LoggerVM); });
+                bool t_Succeeded = await Task.Run(() => { return SetReAttachUSBAsync(aa_LoggerVM); });
 
                 // The logger is marked undetected, so detection-gated commands stay disabled until
                 // the next DetectLoggers finds it again.
@@ -1364,7 +1364,7 @@ namespace ACR.JR2K
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
 
-                bool succeeded = await Task.Run(() => { return SetSettingsAAsync(aa_LoggerVM); });
+                bool t_Succeeded = await Task.Run(() => { return SetSettingsAAsync(aa_LoggerVM); });
 
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
@@ -1405,7 +1405,7 @@ namespace ACR.JR2K
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
 
-                bool succeeded = await Task.Run(() => { return SetSettingsBAsync(aa_LoggerVM); });
+                bool t_Succeeded = await Task.Run(() => { return SetSettingsBAsync(aa_LoggerVM); });
 
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again
@@ -1435,7 +1435,7 @@ namespace ACR.JR2K
             {
                 aa_LoggerVM.IsLoggerCommunicating = true;
 
-                bool succeeded = await Task.Run(() => { return SetChannelTitleAsync(aa_LoggerVM); });
+                bool t_Succeeded = await Task.Run(() => { return SetChannelTitleAsync(aa_LoggerVM); });
 
                 aa_LoggerVM.IsLoggerContacted = false;
                 // Once communications are done, enable the user to communicate again

@@ -547,15 +547,15 @@ public partial class MainWindow : Window {
 		return vv_FilePath;
 	}
 
-	public static void WritePsuedoCommandLineArg(string[] aa_PsuedoArgs) {
+	public static void WritePseudoCommandLineArg(string[] aa_PseudoArgs) {
 		try {
 			// The reader skips the first line, so callers must put a placeholder, such as a
 			// program path, at index 0.
 			TextWriter tw = new StreamWriter(GetCommandLineFilePath());
-			if (aa_PsuedoArgs != null && aa_PsuedoArgs.Length > 0) {
+			if (aa_PseudoArgs != null && aa_PseudoArgs.Length > 0) {
 				// Write the string array file
-				for (int ii = 0; ii < aa_PsuedoArgs.Length; ii++) {
-					tw.WriteLine(aa_PsuedoArgs[ii]);
+				for (int ii = 0; ii < aa_PseudoArgs.Length; ii++) {
+					tw.WriteLine(aa_PseudoArgs[ii]);
 				}
 			}
 			tw.Close();

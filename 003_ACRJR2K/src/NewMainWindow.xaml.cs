@@ -1142,14 +1142,14 @@ namespace ACR.JR2K
 		/// <summary>
 		/// This allows us to start from a macro and write a fake command line for testing
 		/// </summary>
-		/// <param name="aa_PsuedoArgs"></param>
-		public static void WritePsuedoCommandLineArg(string[] aa_PsuedoArgs)
+		/// <param name="aa_PseudoArgs"></param>
+		public static void WritePseudoCommandLineArg(string[] aa_PseudoArgs)
 		{
 			try {
 				TextWriter writeFile = new StreamWriter(GetCommandLineFilePath());
-				if (aa_PsuedoArgs != null && aa_PsuedoArgs.Length > 0) {
-					for (int ai_Index = 0; ai_Index < aa_PsuedoArgs.Length; ai_Index++) {
-						writeFile.WriteLine(aa_PsuedoArgs[ai_Index]);
+				if (aa_PseudoArgs != null && aa_PseudoArgs.Length > 0) {
+					for (int ai_Index = 0; ai_Index < aa_PseudoArgs.Length; ai_Index++) {
+						writeFile.WriteLine(aa_PseudoArgs[ai_Index]);
 					}
 				}
 				writeFile.Close();
