@@ -120,7 +120,7 @@ namespace ACR.JR2K
         /// <summary>
         /// Decodes one packed BCD byte, high nibble as tens. For example, 0x59 gives 59.
         /// </summary>
-        public static int GetBCD(byte b) { return ((int)(((int)(b & 0xf)) + 10 * (b >> 4))); }
+        public static int GetBCD(byte b) { return (b & 0xf) + 10 * (b >> 4); }
 
         /// <summary>
         /// Parses an OLE Automation date from the bytes; returns the current time on failure
@@ -155,8 +155,8 @@ namespace ACR.JR2K
         /// </summary>
         public static DateTime GetPCTime(byte[] b, ref int ptr)
         {
-            int _year=0;
-            int _month=0 ;
+            int year=0;
+            int month=0 ;
             int day = 0;
             int hour = 0;
             int minutes = 0;
@@ -173,11 +173,11 @@ namespace ACR.JR2K
                 minutes = b[ptr++];
                 hour = b[ptr++];
                 day = b[ptr++];
-                _month = b[ptr++];
-                _year = b[ptr++];
-                _year += b[ptr++] << 8;
+                month = b[ptr++];
+                year = b[ptr++];
+                year += b[ptr++] << 8;
                 ptr++;
-                dt = new DateTime(_year, _month, day, hour, minutes, sec, milsec,DateTimeKind.Utc);
+                dt = new DateTime(year, month, day, hour, minutes, sec, milsec,DateTimeKind.Utc);
             }
             catch (Exception e)
             {
@@ -378,13 +378,13 @@ namespace ACR.JR2K
         {
             ptr += 1; // tag!
             
-            b[ptr++] = (byte)SetBCD(dt.Second);
-            b[ptr++] = (byte)SetBCD(dt.Minute);
-            b[ptr++] = (byte)SetBCD(dt.Hour);
-            b[ptr++] = (byte)SetBCD(dt.Day);
-            b[ptr++] = (byte)SetBCD(dt.Month);
-            b[ptr++] = (byte)SetBCD(dt.Year % 100);
-            b[ptr++] = (byte)SetBCD(dt.Year / 100);
+            b[ptr++] = SetBCD(dt.Second);
+            b[ptr++] = SetBCD(dt.Minute);
+            b[ptr++] = SetBCD(dt.Hour);
+            b[ptr++] = SetBCD(dt.Day);
+            b[ptr++] = SetBCD(dt.Month);
+            b[ptr++] = SetBCD(dt.Year % 100);
+            b[ptr++] = SetBCD(dt.Year / 100);
         }
         #endregion
      }

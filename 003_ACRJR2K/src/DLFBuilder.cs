@@ -28,7 +28,7 @@ namespace ACR.JR2K
             /// <summary>
             /// The start values are the extremes, so the first sample always replaces both.
             /// </summary>
-            public ushort minbyte = 65535;
+            public ushort minbyte = ushort.MaxValue;
             public ushort maxbyte = 0;
             public int EquationNumber;
             public string Description;
@@ -181,7 +181,7 @@ namespace ACR.JR2K
         /// Messages reach only the handlers attached when they are raised. With no handler they are
         /// dropped.
         /// </summary>
-        void OnACREVent(ACREventArgs e)
+        void OnACREvent(ACREventArgs e)
         {
             if (ACREvent != null)
                 ACREvent(this, e);
@@ -465,7 +465,7 @@ namespace ACR.JR2K
                             // and the load returns false.
                             ch.rawdata = (UInt16[])alRawData[index++];
                             ch.maxbyte = 0;
-                            ch.minbyte = 65535;
+                            ch.minbyte = ushort.MaxValue;
                             for (int i = 0; i < ch.rawdata.Length; i++)
                             {
                                 if (ch.rawdata[i] > ch.maxbyte)
@@ -586,7 +586,7 @@ namespace ACR.JR2K
                         // The first Int32 is the total number of UInt16 values over all channels,
                         // not the number of points. A count above numChannels * ptsPerChannel
                         // overruns an array; the catch below then returns null.
-                        Int32 i = brReader.ReadInt32();
+                        Int32 numValues = brReader.ReadInt32();
 
                         alRetVal = new ArrayList();
                         int curChannel = 0;
@@ -603,7 +603,7 @@ namespace ACR.JR2K
                         // Values are interleaved across channels, one value per channel per point.
                         // With two channels the order is ch0 pt0, ch1 pt0, ch0 pt1, ch1 pt1, so a
                         // count of 4 fills two points in each array.
-                        for (int j = 0; j < i; j++)
+                        for (int j = 0; j < numValues; j++)
                         {
                             ((ushort[])alRetVal[curChannel])[curPointInChannel] = brReader.ReadUInt16();
                             curChannel++;
@@ -651,7 +651,7 @@ namespace ACR.JR2K
                     {
                         using (var reader = new BinaryReader(ds))
                         {
-                            Int32 _numRawBytes = reader.ReadInt32();
+                            Int32 numValues = reader.ReadInt32();
                             alRetVal = new ArrayList();
                             int curChannel = 0;
                             Int64 curPointInChannel = 0;
@@ -664,7 +664,7 @@ namespace ACR.JR2K
 
                             // The leading Int32 counts UInt16 values in the same way as in
                             // DecompressData, and the values are interleaved in the same order.
-                            for (int i = 0; i < _numRawBytes; i++)
+                            for (int i = 0; i < numValues; i++)
                             {
                                 ((ushort[])alRetVal[curChannel])[curPointInChannel] = reader.ReadUInt16();
                                 curChannel++;
@@ -1357,7 +1357,7 @@ namespace ACR.JR2K
             msgArgs.EventData = msg;
             msgArgs.EventType = msgType;
 
-            OnACREVent(msgArgs);
+            OnACREvent(msgArgs);
         }
 
         public void ErrMsg(string hdr, string msg)

@@ -274,7 +274,7 @@ namespace ACR.JR2K
                 if (this._acrEqn != null)
                 {
                     // Widened from short to double for the equation; every short converts exactly.
-                    this._acrEqn.TemperatureCompensation = (double)value;
+                    this._acrEqn.TemperatureCompensation = value;
                 }
             }
         }
