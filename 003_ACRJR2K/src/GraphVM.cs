@@ -271,12 +271,12 @@ namespace ACR.JR2K
                 newGraphLogger.Format = binaryData[ptr++];          
                 newGraphLogger.AltNumber = (short)ByteHelperFunctions.Get2Byte(binaryData, ref ptr);
                 newGraphLogger.SerialNo = (int)ByteHelperFunctions.Get4Byte(binaryData, ref ptr);   
-                Double tdd = ByteHelperFunctions.GetDouble(binaryData, ref ptr);
+                Double backupOADate = ByteHelperFunctions.GetDouble(binaryData, ref ptr);
                 // Zero means no backup time was stored, so the current time is used. FromOADate
                 // gives a time of unspecified kind, which ToUniversalTime treats as local.
-                if (tdd != 0)
+                if (backupOADate != 0)
                 {
-                    newGraphLogger.BackupTime = DateTime.FromOADate(tdd);
+                    newGraphLogger.BackupTime = DateTime.FromOADate(backupOADate);
                     newGraphLogger.BackupTime = newGraphLogger.BackupTime.ToUniversalTime();
                     
                 }
@@ -303,7 +303,7 @@ namespace ACR.JR2K
                 newGraphLogger.Unused1 = ByteHelperFunctions.GetString(binaryData, ref ptr, 29);
                 // SampleRate is used as seconds per reading. For example, a Period of 1.0 with an
                 // Interval of 60 gives 60.
-                newGraphLogger.SampleRate = ((Double)newGraphLogger.Period) * newGraphLogger.Interval;
+                newGraphLogger.SampleRate = newGraphLogger.Period * newGraphLogger.Interval;
                 for (int i = 0; i < newGraphLogger.NumberOfChannels; i++)
                 {
                     GraphChannel newGraphChannel = new GraphChannel();
@@ -417,10 +417,10 @@ namespace ACR.JR2K
 
                 newGraphLogger.SerialNo = (int)ByteHelperFunctions.Get4Byte(binaryData, ref ptr);
 
-                Double tdd = ByteHelperFunctions.GetDouble(binaryData, ref ptr);
-                if (tdd != 0)
+                Double backupOADate = ByteHelperFunctions.GetDouble(binaryData, ref ptr);
+                if (backupOADate != 0)
                 {
-                    newGraphLogger.BackupTime = DateTime.FromOADate(tdd);
+                    newGraphLogger.BackupTime = DateTime.FromOADate(backupOADate);
                     newGraphLogger.BackupTime = newGraphLogger.BackupTime.ToUniversalTime();
                 }
                 else
@@ -451,7 +451,7 @@ namespace ACR.JR2K
                         throw new InvalidDataException("TRJ reading count " + newGraphLogger.NumberOfReadings + " exceeds data length " + binaryData.Length);
                     }
                     newGraphLogger.Unused1 = ByteHelperFunctions.GetString(binaryData, ref ptr, 29);
-                    newGraphLogger.SampleRate = ((Double)newGraphLogger.Period) * newGraphLogger.Interval;
+                    newGraphLogger.SampleRate = newGraphLogger.Period * newGraphLogger.Interval;
                     for (int i = 0; i < newGraphLogger.NumberOfChannels; i++)
                     {
                         GraphChannel newGraphChannel = new GraphChannel();
@@ -517,29 +517,29 @@ namespace ACR.JR2K
                     ptr = (int)newGraphLogger.LoggerTitleOffset;
                     newGraphLogger.LoggerTitle = ByteHelperFunctions.GetString16(binaryData, ref ptr, 50);
 
-                    foreach (GraphChannel tgch in newGraphLogger.GraphChannelObjects)
+                    foreach (GraphChannel graphChannel in newGraphLogger.GraphChannelObjects)
                     {
-                        ptr = (int)tgch.ChannelTitleOffset;
-                        tgch.ChannelTitle = ByteHelperFunctions.GetString16(binaryData, ref ptr, 30);
+                        ptr = (int)graphChannel.ChannelTitleOffset;
+                        graphChannel.ChannelTitle = ByteHelperFunctions.GetString16(binaryData, ref ptr, 30);
                         UInt16[] rawValues = new UInt16[newGraphLogger.NumberOfReadings];
 
                         //Vers0:whole file is continuous reading, no headers
                         if (newGraphFile.DownloadVersion == 0xFF)
                         {
-                            AppendContinuousReadings(binaryData, (int)tgch.SavedDataOffset, ref rawValues, 0, (int)newGraphLogger.NumberOfSavedReadings);
+                            AppendContinuousReadings(binaryData, (int)graphChannel.SavedDataOffset, ref rawValues, 0, (int)newGraphLogger.NumberOfSavedReadings);
                             // Unsaved readings go directly after the saved ones, at indexes saved
                             // to saved+unsaved-1.
-                            AppendContinuousReadings(binaryData, (int)tgch.UnsavedDataOffset, ref rawValues, (int)newGraphLogger.NumberOfSavedReadings, newGraphLogger.NumberOfUnsavedReadings);
+                            AppendContinuousReadings(binaryData, (int)graphChannel.UnsavedDataOffset, ref rawValues, (int)newGraphLogger.NumberOfSavedReadings, newGraphLogger.NumberOfUnsavedReadings);
 
                         }
 
                         //Vers>0 eg:JR2K
                         else
                         {
-                            AppendBlockReadings(binaryData, (int)tgch.SavedDataOffset, ref rawValues, 0, (int)newGraphLogger.NumberOfSavedReadings);
-                            AppendBlockReadings(binaryData, (int)tgch.UnsavedDataOffset, ref rawValues, (int)newGraphLogger.NumberOfSavedReadings, newGraphLogger.NumberOfUnsavedReadings);
+                            AppendBlockReadings(binaryData, (int)graphChannel.SavedDataOffset, ref rawValues, 0, (int)newGraphLogger.NumberOfSavedReadings);
+                            AppendBlockReadings(binaryData, (int)graphChannel.UnsavedDataOffset, ref rawValues, (int)newGraphLogger.NumberOfSavedReadings, newGraphLogger.NumberOfUnsavedReadings);
                         }
-                        tgch.RawAsUShorts = rawValues;
+                        graphChannel.RawAsUShorts = rawValues;
 
                     }//endforeach
                        
@@ -647,10 +647,10 @@ namespace ACR.JR2K
                     newGraphLogger.Format = br.ReadByte();
                     newGraphLogger.AltNumber = br.ReadInt16();
                     newGraphLogger.SerialNo = br.ReadInt32();
-                    Double tdd = br.ReadDouble();
-                    if (tdd != 0)
+                    Double backupOADate = br.ReadDouble();
+                    if (backupOADate != 0)
                     {
-                        newGraphLogger.BackupTime = DateTime.FromOADate(tdd);
+                        newGraphLogger.BackupTime = DateTime.FromOADate(backupOADate);
                         newGraphLogger.BackupTime = newGraphLogger.BackupTime.ToUniversalTime();
 
                     }
@@ -681,7 +681,7 @@ namespace ACR.JR2K
                         throw new InvalidDataException("TRJ reading count " + newGraphLogger.NumberOfReadings + " exceeds file length " + br.BaseStream.Length);
                     }
                     newGraphLogger.Unused1 = new StringBuilder().Append(br.ReadChars(29)).ToString();
-                    newGraphLogger.SampleRate = ((Double)newGraphLogger.Period) * newGraphLogger.Interval;
+                    newGraphLogger.SampleRate = newGraphLogger.Period * newGraphLogger.Interval;
                     for (int i = 0; i < newGraphLogger.NumberOfChannels; i++)
                     {
                         GraphChannel newGraphChannel = new GraphChannel();
@@ -748,24 +748,24 @@ namespace ACR.JR2K
                     }//end for nchannels
 
 
-                    br.BaseStream.Position = (long)newGraphLogger.LoggerTitleOffset;
+                    br.BaseStream.Position = newGraphLogger.LoggerTitleOffset;
                     // 100 bytes are 50 UTF-16 characters. NUL padding is stripped.
                     newGraphLogger.LoggerTitle = System.Text.Encoding.Unicode.GetString(br.ReadBytes(100), 0, 100).Trim().Trim('\0');
 
-                    foreach (GraphChannel tgch in newGraphLogger.GraphChannelObjects)
+                    foreach (GraphChannel graphChannel in newGraphLogger.GraphChannelObjects)
                     {
-                        br.BaseStream.Position = (long)tgch.ChannelTitleOffset;
-                        tgch.ChannelTitle = System.Text.Encoding.Unicode.GetString(br.ReadBytes(60), 0, 60).Trim().Trim('\0');
-                        tgch.RawAsUShorts = new UInt16[newGraphLogger.NumberOfReadings];
-                        br.BaseStream.Position = (long)tgch.SavedDataOffset;
+                        br.BaseStream.Position = graphChannel.ChannelTitleOffset;
+                        graphChannel.ChannelTitle = System.Text.Encoding.Unicode.GetString(br.ReadBytes(60), 0, 60).Trim().Trim('\0');
+                        graphChannel.RawAsUShorts = new UInt16[newGraphLogger.NumberOfReadings];
+                        br.BaseStream.Position = graphChannel.SavedDataOffset;
                         for (int ptr = 0; ptr < newGraphLogger.NumberOfSavedReadings; ptr++)
                         {
-                            tgch.RawAsUShorts[ptr] = br.ReadUInt16();
+                            graphChannel.RawAsUShorts[ptr] = br.ReadUInt16();
                         }
-                        br.BaseStream.Position = (long)tgch.UnsavedDataOffset;
+                        br.BaseStream.Position = graphChannel.UnsavedDataOffset;
                         for (int ptr = 0; ptr < newGraphLogger.NumberOfUnsavedReadings; ptr++)
                         {
-                            tgch.RawAsUShorts[newGraphLogger.NumberOfSavedReadings + ptr] = br.ReadUInt16();
+                            graphChannel.RawAsUShorts[newGraphLogger.NumberOfSavedReadings + ptr] = br.ReadUInt16();
                         }
 
                     }//endforeach
@@ -953,12 +953,12 @@ namespace ACR.JR2K
                                 // engineering limit.
                                 if (eq.IsInverted)
                                 {
-                                    newline.MaxAlarm = eq.GetEngVal(dlfchanneldata.lowByteAlarm); ;
+                                    newline.MaxAlarm = eq.GetEngVal(dlfchanneldata.lowByteAlarm);
                                     newline.MinAlarm = eq.GetEngVal(dlfchanneldata.highByteAlarm);
                                 }
                                 else
                                 {
-                                    newline.MaxAlarm = eq.GetEngVal(dlfchanneldata.highByteAlarm); ;
+                                    newline.MaxAlarm = eq.GetEngVal(dlfchanneldata.highByteAlarm);
                                     newline.MinAlarm = eq.GetEngVal(dlfchanneldata.lowByteAlarm);
                                 }
                                 this._lines.Add(newline);
@@ -1222,7 +1222,7 @@ namespace ACR.JR2K
                 dlfb.LoggerSite = this.MainGraphTitle;
                 dlfb.LoggerType = 0x012C;
                 dlfb.LoggerNumChannels = 1;
-                dlfb.LoggerNumPoints = (int)scount;
+                dlfb.LoggerNumPoints = scount;
                 dlfb.LoggerFirstReadingUTC = start;
                 dlfb.LoggerSampleInterval = sr;
                 dlfb.LoggerXMLStatus = string.Empty;
@@ -1340,7 +1340,7 @@ namespace ACR.JR2K
         /// Each nibble is one decimal digit: 0x59 gives 5 × 10 + 9 = 59.
         /// </summary>
         private int BCDtoInt(byte aa_BCD)
-        { return (((int)(aa_BCD >> 4)) * 10) + (aa_BCD & 0x0F); }
+        { return ((aa_BCD >> 4) * 10) + (aa_BCD & 0x0F); }
 
 
         static void WriteString8(Byte[] b, ref int ptr, String s, int count)

@@ -765,10 +765,10 @@ namespace ACR.JR2K
             // HH.mm.ss).DLF". The event is raised on this worker thread.
             Boolean success = false;
             String fileName = aa_LoggerVM.DriveID + "\\Data.TRJ";
-            String trjFileName = GetNewFileName(aa_LoggerVM.SerialNumberUInt, "DLF");
+            String dlfFileName = GetNewFileName(aa_LoggerVM.SerialNumberUInt, "DLF");
 
             aa_LoggerVM.LoggerComms.OpenCloseFileWithoutBuffering(fileName);
-            PostACRMsg(ACREventTypes.LoadFromLoggerSaveAsDLF, fileName + '|' + trjFileName);
+            PostACRMsg(ACREventTypes.LoadFromLoggerSaveAsDLF, fileName + '|' + dlfFileName);
             return success;
         }
         #endregion
