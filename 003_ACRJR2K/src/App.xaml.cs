@@ -45,9 +45,9 @@ namespace ACR.JR2K
                         MainForm.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
                     }
 
-                    int WindowState = JR2K.Properties.Settings.Default.MainWindowState;
+                    int savedWindowState = JR2K.Properties.Settings.Default.MainWindowState;
                     // 1 restores maximized, 2 minimized, and any other value normal.
-                    switch(WindowState)
+                    switch(savedWindowState)
                     {
                         case 1:
                             MainForm.WindowState = System.Windows.WindowState.Maximized;
@@ -131,7 +131,7 @@ namespace ACR.JR2K
             {
                 if (ex != null)
                 {
-                    ErrorMessageDisplays.ShowError(ex, $"AppMain Entry Point"); 
+                    ErrorMessageDisplays.ShowError(ex, "AppMain Entry Point"); 
 				}
                 else
                 {

@@ -2246,10 +2246,10 @@ namespace ACR.JR2K
                 if (aa_SerialNumber != null && aa_SerialNumber.Length > 0)
                 {
                     aa_SerialNumber = aa_SerialNumber.Trim();
-                    uint aa_UIntSN;
-                    if (uint.TryParse(aa_SerialNumber, out aa_UIntSN))
+                    uint uintSN;
+                    if (uint.TryParse(aa_SerialNumber, out uintSN))
                     {
-                        SerialNumberUInt = aa_UIntSN;
+                        SerialNumberUInt = uintSN;
                     }
                 }
             }
@@ -2304,15 +2304,15 @@ namespace ACR.JR2K
                 int valSeconds;
                 int valMinutes;
                 int valHours;
-                // Math.DivRem returns the quotient and places the remainder in the out argument,
-                // so "remainder" holds each quotient here. For example, 93790 s gives 1 day with
-                // 7390 s left, then 2 h with 190 s left, then 3 min and 10 s.
-                int remainder = Math.DivRem((int)aa_DelayStart, 86400, out valSeconds);
-                int valDays = remainder;
-                remainder = Math.DivRem(valSeconds, 3600, out valMinutes);
-                valHours = remainder;
-                remainder = Math.DivRem(valMinutes, 60, out valSeconds);
-                valMinutes = remainder;
+                // Math.DivRem returns the quotient and places the remainder in the out argument.
+                // For example, 93790 s gives 1 day with 7390 s left, then 2 h with 190 s left,
+                // then 3 min and 10 s.
+                int quotient = Math.DivRem((int)aa_DelayStart, 86400, out valSeconds);
+                int valDays = quotient;
+                quotient = Math.DivRem(valSeconds, 3600, out valMinutes);
+                valHours = quotient;
+                quotient = Math.DivRem(valMinutes, 60, out valSeconds);
+                valMinutes = quotient;
                 DelayStartSeconds = (uint)valSeconds;
                 DelayStartMinutes = (uint)valMinutes;
                 DelayStartHours = (uint)valHours;
@@ -2348,7 +2348,7 @@ namespace ACR.JR2K
         private uint GetSampleRate()
         {
             // For example, 1 h, 30 min and 0 s gives 3600 + 1800 + 0 = 5400.
-            return (uint)(SampleRateHours * 3600 + SampleRateMinutes * 60 + SampleRateSeconds);
+            return SampleRateHours * 3600 + SampleRateMinutes * 60 + SampleRateSeconds;
         }
         private void SetSampleRates(uint aa_SampleRate)
         {
@@ -2359,10 +2359,10 @@ namespace ACR.JR2K
                 // For example, 5430 s gives 1 h with 1830 s left, then 30 min and 30 s. A device
                 // rate whose seconds part is not a multiple of 10, or whose hours exceed 18, has
                 // no matching entry in the pick lists.
-                int remainder = Math.DivRem((int)aa_SampleRate, 3600, out valSeconds);
-                int valHours = remainder;
-                remainder = Math.DivRem(valSeconds, 60, out valSeconds);
-                valMinutes = remainder;
+                int quotient = Math.DivRem((int)aa_SampleRate, 3600, out valSeconds);
+                int valHours = quotient;
+                quotient = Math.DivRem(valSeconds, 60, out valSeconds);
+                valMinutes = quotient;
                 SampleRateSeconds = (uint)valSeconds;
                 SampleRateMinutes = (uint)valMinutes;
                 SampleRateHours = (uint)valHours;
@@ -2591,7 +2591,7 @@ namespace ACR.JR2K
                         }
                         CalibrationDateTime = LoggerComms.GetCalibrationDateTime();
                         FirmwareInfo = LoggerComms.GetFirmwareInfo();
-                        ErrorCode = (LoggerComms.GetErrorCode());
+                        ErrorCode = LoggerComms.GetErrorCode();
                         IsWriteProtected = LoggerComms.GetIsWriteProtected();
                         FirmwareVersion = LoggerComms.GetFirmwareVersion();
                         DelayStart = LoggerComms.GetSecondsToDelayStartFromPrimeSettings();

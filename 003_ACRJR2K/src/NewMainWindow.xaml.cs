@@ -529,7 +529,7 @@ namespace ACR.JR2K
 				System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
 				MainVM aVM = (MainVM)this.DataContext;
 				// At most 8 graphs can be open; OpenTRJFile checks the same limit.
-				if (aVM.GraphViewModels.Count < 8) {
+				if (aVM.GraphViewModels.Count < MainVM.MAXGRAPHVIEWMODELS) {
 					string[] bits;
 					string dir = "";
 					string file = "";
@@ -549,7 +549,7 @@ namespace ACR.JR2K
 					}
 				} else {
 					ACRDialog.ShowInfoMessage("TRJ File Load Error",
-								"Cannot load more than " + 8 + " files.",
+								"Cannot load more than " + MainVM.MAXGRAPHVIEWMODELS + " files.",
 								Application.Current.Resources["DialogBackground"] as SolidColorBrush);
 				}
 			} catch (Exception ex) {
@@ -594,7 +594,7 @@ namespace ACR.JR2K
 			System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
 			try {
 				MainVM aVM = (MainVM)this.DataContext;
-				if (aVM.GraphViewModels.Count < 8) {
+				if (aVM.GraphViewModels.Count < MainVM.MAXGRAPHVIEWMODELS) {
 					string[] bits;
 					string dir = "";
 					string file = "";
@@ -648,7 +648,7 @@ namespace ACR.JR2K
 					}
 				} else {
 					ACRDialog.ShowInfoMessage("TRJ File Load Error",
-								"Cannot load more than " + 8 + " files.",
+								"Cannot load more than " + MainVM.MAXGRAPHVIEWMODELS + " files.",
 								Application.Current.Resources["DialogBackground"] as SolidColorBrush);
 				}
 			} catch (Exception ex) {
@@ -744,7 +744,7 @@ namespace ACR.JR2K
 				default:
 					// Event types numbered 9 or lower are treated as messages with string[] data.
 					// Other types must stay above 9 or add their own case.
-					if ((int)e.EventType <= 9) { // the message event types
+					if (e.EventType <= ACREventTypes.ErrorMsg) { // the message event types
 						this.WriteToMessages(e.EventType, (string[])e.EventData);
 					}
 					break;
@@ -1084,8 +1084,8 @@ namespace ACR.JR2K
 					if (aa_Arg.Contains(cmdLineFlags[i]) == true) {
 						result = true;
 						switch (i) {
-							case 0: zz_IsVerboseMode = true; break;
-							case 1: ACR.JR2K.Properties.Settings.Default.ShowCalibrationWizard = true; break;
+							case (int)ECommandeLineCommands.e_Verbose: zz_IsVerboseMode = true; break;
+							case (int)ECommandeLineCommands.e_ShowCalWiz: ACR.JR2K.Properties.Settings.Default.ShowCalibrationWizard = true; break;
 						}
 						break; // exit for loop
 					}
