@@ -192,21 +192,21 @@ namespace ACR.JR2K
             // Holds the intermediate value in psi. Any type number other than 1 or 2 is treated as
             // psi in both switches. For example, 100 kPa gives about 14.504 psi, which is about
             // 401.47 inches of water.
-            double fahr = old;
+            double psi = old;
 
             // convert to psi first
             switch (fromType)
             {
-                 case 1:     fahr =  old / 6.89476;  break ; // from kPa to psi 
-                 case 2:     fahr =  old / 27.680672603; break; // from " WC to psi
+                 case 1:     psi =  old / 6.89476;  break ; // from kPa to psi 
+                 case 2:     psi =  old / 27.680672603; break; // from " WC to psi
             }
             // now convert to the output to which ever it is
-            double ret = fahr;
+            double ret = psi;
 
             switch (toType)
             {
-                case 1: ret =  fahr * 6.89476; break; // from psi to kPa
-                case 2: ret = fahr * 27.680672603; break; // from psi to " WC
+                case 1: ret =  psi * 6.89476; break; // from psi to kPa
+                case 2: ret = psi * 27.680672603; break; // from psi to " WC
             }
 
             return ret;
@@ -372,21 +372,21 @@ namespace ACR.JR2K
         {
             // Holds the intermediate value in Celsius. For example, 212 °F gives 100 °C, which
             // gives 373.15 K. Any type number other than 1 or 2 is treated as Celsius.
-            double fahr = oldTemp;
+            double celsius = oldTemp;
 
             // convert to centigrade first
             switch (fromType)
             {
-                case 1: fahr = (oldTemp - 32.0) * 5.0 / 9.0; break; //to centigrade from F
-                case 2: fahr = oldTemp - 273.15; break; // to centigrade from Kelvin
+                case 1: celsius = (oldTemp - 32.0) * 5.0 / 9.0; break; //to centigrade from F
+                case 2: celsius = oldTemp - 273.15; break; // to centigrade from Kelvin
             }
             // now convert to the output to which ever it is
-            double ret = fahr;
+            double ret = celsius;
 
             switch (toType)
             {
-                case 1: ret = fahr * 9.0 / 5.0 + 32.0; break; // From centigrade to F
-                case 2: ret = fahr + 273.15; break; // from centi to kelvin
+                case 1: ret = celsius * 9.0 / 5.0 + 32.0; break; // From centigrade to F
+                case 2: ret = celsius + 273.15; break; // from centi to kelvin
             }
 
             return ret;

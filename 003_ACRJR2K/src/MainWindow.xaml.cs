@@ -265,9 +265,9 @@ public partial class MainWindow : Window {
 	}
 	private void OpenTRJFile(string fn) {
 		// For "E:\TRJ\run.trj" this gives trjdrive "E:" and trjfilename "run.trj".
-		string[] trjlines = fn.Split(new Char[] { '\\' });
-		string trjdrive = trjlines[0];
-		string trjfilename = trjlines[trjlines.Length - 1];
+		string[] pathParts = fn.Split(new Char[] { '\\' });
+		string trjdrive = pathParts[0];
+		string trjfilename = pathParts[pathParts.Length - 1];
 		GraphVM gvm = new GraphVM(fn, trjfilename, null, null, null, null);
 		MainVM vm = (this.DataContext as MainVM);
 		// Requires the file to hold at least one file object with a logger. Otherwise this throws
@@ -280,9 +280,9 @@ public partial class MainWindow : Window {
 		// logger's serial number.
 		if (JR2KComms.GetDriveID(loggerid) == trjdrive) {
 			// move from logger drive to logger drive, save as dlf on logger in trj folder
-			string notename = vm.GetNewFileName(loggerid, "DLF");
-			if (ACRDialog.ShowMessage("File Not Saved!", "Save to " + notename, Application.Current.Resources["DialogBackground"] as SolidColorBrush, this) == true) {
-				gvm.SaveToDLF(notename);
+			string dlfFileName = vm.GetNewFileName(loggerid, "DLF");
+			if (ACRDialog.ShowMessage("File Not Saved!", "Save to " + dlfFileName, Application.Current.Resources["DialogBackground"] as SolidColorBrush, this) == true) {
+				gvm.SaveToDLF(dlfFileName);
 			}
 		}
 	}
@@ -356,14 +356,14 @@ public partial class MainWindow : Window {
 			if (MainTabControl.SelectedIndex == (int)EMainWindowTabs.e_GraphTab && GraphViewModelsListBox.Items.Count > 0) {
 				// A margin of 24 units, each 1/96 inch, is taken from the printable area. For
 				// example, 816 x 1056 becomes 792 x 1032, placed 24 in from the top left.
-				int ip = 24;
-				Size fudgesize = new Size(pd.PrintableAreaWidth - ip, pd.PrintableAreaHeight - ip); // Dynamically get Width/Height
+				int printMargin = 24;
+				Size fudgesize = new Size(pd.PrintableAreaWidth - printMargin, pd.PrintableAreaHeight - printMargin); // Dynamically get Width/Height
 				v = FindVisualChild<Canvas>(GraphViewModelsListBox.ItemContainerGenerator.ContainerFromIndex(GraphViewModelsListBox.SelectedIndex)); // Hack because the naming scheme get confused by resource ref
 				originalTransform = (v as Canvas).LayoutTransform;
 				originalSize = (v as Canvas).RenderSize;
 				(v as Canvas).LayoutTransform = rotateTransform;
 				(v as Canvas).Measure(fudgesize);
-				(v as Canvas).Arrange(new Rect(ip, ip, fudgesize.Width, fudgesize.Height));
+				(v as Canvas).Arrange(new Rect(printMargin, printMargin, fudgesize.Width, fudgesize.Height));
 				(v as Canvas).UpdateLayout();
 			}
 			pd.PrintVisual(v, "Printing all");

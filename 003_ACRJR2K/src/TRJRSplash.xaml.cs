@@ -99,18 +99,18 @@ namespace ACR.JR2K
         private void initWindow()
         {
             InitializeComponent();
-            TemperatureConverter alf = (TemperatureConverter)FindResource("SplashTempConverter");
+            TemperatureConverter tempConverter = (TemperatureConverter)FindResource("SplashTempConverter");
             TempLimitConverter tlc = (TempLimitConverter)FindResource("tempLimitConverter");
-            alf.OutputType = Properties.Settings.Default.TempOutputUnit;
+            tempConverter.OutputType = Properties.Settings.Default.TempOutputUnit;
             String decFormat = "";
             // A negative DecimalPlaces leaves the format empty. For example, 2 gives "F2".
             if (Properties.Settings.Default.DecimalPlaces > -1)
             {
                 decFormat = "F" + Properties.Settings.Default.DecimalPlaces.ToString();
             }
-            alf.NumericalFormat = decFormat;
+            tempConverter.NumericalFormat = decFormat;
             // The limit converter uses the same unit and format as the display converter.
-            tlc.TempConverter = alf;
+            tlc.TempConverter = tempConverter;
             _timer = new DispatcherTimer();
             // Every 200 ms the tick re-detects loggers and recomputes the navigation buttons.
             _timer.Interval = new TimeSpan(0, 0, 0, 0, 200);
@@ -151,7 +151,7 @@ namespace ACR.JR2K
         /// <param name="e">Event arguments</param>
         private void btnLoadFile_Click(Object sender, RoutedEventArgs e)
         {
-            _result = 2;
+            _result = (int)TRJRResults.DisplayAGraph;
             // Setting DialogResult closes the dialog.
             DialogResult = true;
         }
@@ -620,7 +620,7 @@ namespace ACR.JR2K
             // the save page; if the user closed it meanwhile, it has no result left to set.
             if (await ((MainVM)DataContext).ClearLogger(_lvm) && IsVisible)
             {
-                _result = 4;
+                _result = (int)TRJRResults.SelectedANewLogger;
                 DialogResult = true;
             }
         }
@@ -641,7 +641,7 @@ namespace ACR.JR2K
         /// <param name="e"></param>
         private void btnGetData_Click(object sender, RoutedEventArgs e)
         {
-            _result = 3;
+            _result = (int)TRJRResults.DownLoadFromNewLogger;
             DialogResult = true;
         }
 
