@@ -625,7 +625,7 @@ namespace ACR.JR2K
         /// Runs on a worker thread. Each single command sends one read and parses only if the reply
         /// buffer was filled. Any other command value is the Get All path: it resets the settings,
         /// then reads five blocks in order. Only the PrimeSettings read decides the result; the
-        /// later four blocks are parsed whether or not their reads t_Succeeded.
+        /// later four blocks are parsed whether or not their reads succeeded.
         /// </summary>
         private Boolean GetStatusAsync(LoggerVM aa_LoggerVM,EHidCommand aa_HidCommand)
         {
@@ -908,7 +908,7 @@ namespace ACR.JR2K
         {
             // Runs on a worker thread. The order is: stop logging if it is active, then SettingsA,
             // SettingsB, channel title, clock and calibration, then start logging. Each write runs
-            // only if the one before it t_Succeeded, and the first failure is logged by name.
+            // only if the one before it succeeded, and the first failure is logged by name.
             Boolean success = false;
             Boolean t_IsUsingDelay = false;
             if (UseAbsoluteStartTime)
@@ -1009,7 +1009,7 @@ namespace ACR.JR2K
             {
                 this.ErrMsg("ClearLoggerAsync(" + aa_LoggerVM.SerialNumber + ")", "Failed to set SettingsA");
             }
-            // RTNextDT is reset to now after every attempt, whether it t_Succeeded or failed.
+            // RTNextDT is reset to now after every attempt, whether it succeeded or failed.
             aa_LoggerVM.RTNextDT = DateTime.UtcNow;
             aa_LoggerVM.IsAvailable = aa_LoggerVM.LoggerComms.GetIsAttached();
             // One memo is sent per attempt, so three retries in ClearLogger can show three Error

@@ -440,7 +440,7 @@ namespace ACR.JR2K
             {
                 // Edit setup mode stays on only when closing through Save (_result 4). Every other
                 // way out turns it off.
-                if (_result != 4)
+                if (_result != (int)TRJRResults.SelectedANewLogger)
                 {
                     _lvm.IsEditSetupMode = false;
                 }
@@ -529,11 +529,11 @@ namespace ACR.JR2K
                     }
                     cbxSamplePeriod.UpdateLayout();
 
-                    Int64 ticks = Int64.Parse(((ComboBoxItem)cbxSamplePeriod.SelectedItem).Tag.ToString());
+                    Int64 sampleSeconds = Int64.Parse(((ComboBoxItem)cbxSamplePeriod.SelectedItem).Tag.ToString());
                     // TimeSpan counts 100 ns ticks (10,000,000 per second), and the period is
                     // multiplied by 100000. For example, 60 s gives 6,000,000 s, about 69.4 days.
                     // Periods above about 9.2 million seconds overflow Int64.
-                    Int64 ticks100Nano = ticks * 100000L * 10000000L;
+                    Int64 ticks100Nano = sampleSeconds * 100000L * 10000000L;
                     TimeSpan ts = new TimeSpan(ticks100Nano);
 
                     // Kept in UTC in the Tag. ReformatEndDateText converts it to local time for
@@ -567,13 +567,13 @@ namespace ACR.JR2K
                         selIndex = 0;
                     }
 
-                    UInt32 ticks = uint.Parse(((ComboBoxItem)cbxSamplePeriod.Items[selIndex]).Tag.ToString());
+                    UInt32 sampleSeconds = uint.Parse(((ComboBoxItem)cbxSamplePeriod.Items[selIndex]).Tag.ToString());
                     // SampleRate is written only when it differs from the chosen entry.
-                    if (_lvm.SampleRate != ticks)
+                    if (_lvm.SampleRate != sampleSeconds)
                     {
-                        _lvm.SampleRate = ticks;
+                        _lvm.SampleRate = sampleSeconds;
                     }
-                    Int64 ticks100Nano = ticks * 100000L * 10000000L;
+                    Int64 ticks100Nano = sampleSeconds * 100000L * 10000000L;
                     TimeSpan ts = new TimeSpan(ticks100Nano);
 
                     txtEndDate.Tag = DateTime.UtcNow + ts;
