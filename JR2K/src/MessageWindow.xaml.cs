@@ -58,7 +58,7 @@ namespace ACR.JR2K
                 // the Tag lookup.
                 aa_Memofication.Id = zz_IdCounter++;
 
-                if (Memos.Count + 1 > 4) { zz_BufferedMemos.Add(aa_Memofication); }
+                if (Memos.Count + 1 > MAX_MEMOFICATIONS) { zz_BufferedMemos.Add(aa_Memofication); }
                 else { Memos.Add(aa_Memofication); }
 
                 if (Memos.Count > 0 && !IsActive) { Show(); }
@@ -87,7 +87,7 @@ namespace ACR.JR2K
                 if (Memos.Contains(aa_Memofication)) { Memos.Remove(aa_Memofication); }
                 else { zz_BufferedMemos.Remove(aa_Memofication); }
                 // A buffered memo moves up only into a free place among the four shown.
-                if (zz_BufferedMemos.Count > 0 && Memos.Count < 4)
+                if (zz_BufferedMemos.Count > 0 && Memos.Count < MAX_MEMOFICATIONS)
                 {
                     Memos.Add(zz_BufferedMemos[0]);
                     zz_BufferedMemos.RemoveAt(0);

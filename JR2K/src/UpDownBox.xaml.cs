@@ -135,7 +135,7 @@ namespace ACR.JR2K {
                         value = this.MinValue;
                     }
                     txtValue = value;
-                    this.SetValue(ValueProperty, (Int32)value);
+                    this.SetValue(ValueProperty, value);
                     ValueBox.Text = value.ToString();
                     // ValueChanged is raised only through this setter, not when the dependency
                     // property changes by binding.
@@ -219,7 +219,7 @@ namespace ACR.JR2K {
         /// <param name="sender">Button that recieved the event</param>
         /// <param name="e">Event arguments</param>
         private void btnUP_Click(object sender, RoutedEventArgs e) {
-            this.Value = this.Value + (Int32)1;
+            this.Value = this.Value + 1;
         }
 
         /// <summary>
@@ -228,7 +228,7 @@ namespace ACR.JR2K {
         /// <param name="sender">Button that recieved the event</param>
         /// <param name="e">Event arguments</param>
         private void btnDOWN_Click(object sender, RoutedEventArgs e) {
-            this.Value = this.Value - (Int32)1;
+            this.Value = this.Value - 1;
         }
 
         /// <summary>

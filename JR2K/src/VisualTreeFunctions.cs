@@ -46,7 +46,7 @@ namespace ACR.JR2K
                     break;
                 }
                 // A miss sets child to null, so the loop ends with null when nothing matched.
-                child = (DependencyObject)FindVisualChild<T>(child);
+                child = FindVisualChild<T>(child);
                 if (child != null)
                 {
                     break;
@@ -87,7 +87,7 @@ namespace ACR.JR2K
                         }
                         break;
                     }
-                    child = (DependencyObject)FindVisibleUIElementChild<T>(child);
+                    child = FindVisibleUIElementChild<T>(child);
                     if (child != null)
                     {
                         break;
@@ -97,7 +97,7 @@ namespace ACR.JR2K
                     child = null;
             }
             if (child != null)
-                return (T)(child);
+                return (T)child;
             else
                 return default(T);
 

@@ -44,7 +44,7 @@ namespace ACR.JR2K
                 md.MainBorder.Background = background;
 
                 bool? dialogResult = md.ShowDialog();
-                BoolResult = (dialogResult.HasValue && dialogResult.Value); ;
+                BoolResult = (dialogResult.HasValue && dialogResult.Value);
             }
             catch (Exception ex)
             {
