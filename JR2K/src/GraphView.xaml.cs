@@ -304,9 +304,10 @@ namespace ACR.JR2K
             double vspan = _shownMax - _shownMin;
 
             // Axes, grid and labels.
-            GraphCanvas.Children.Add(new Rectangle { Width = plot.Width, Height = plot.Height, Stroke = Brushes.Black, StrokeThickness = 1 });
-            Canvas.SetLeft(GraphCanvas.Children[GraphCanvas.Children.Count - 1], plot.Left);
-            Canvas.SetTop(GraphCanvas.Children[GraphCanvas.Children.Count - 1], plot.Top);
+            Rectangle frame = new Rectangle { Width = plot.Width, Height = plot.Height, Stroke = Brushes.Black, StrokeThickness = 1 };
+            Canvas.SetLeft(frame, plot.Left);
+            Canvas.SetTop(frame, plot.Top);
+            GraphCanvas.Children.Add(frame);
             string format = string.IsNullOrEmpty(tc.NumericalFormat) ? "G4" : tc.NumericalFormat;
             for (int i = 0; i <= 5; i++)
             {

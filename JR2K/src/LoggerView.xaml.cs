@@ -324,11 +324,6 @@ namespace ACR.JR2K
 		}
 
 		/// <summary>
-		/// The buttons are hidden, not collapsed, so the bar keeps its height and its transparent
-		/// background still takes the mouse. IsMouseOver stays true while the pointer is over a
-		/// child button, so the buttons do not vanish when moved onto.
-		/// </summary>
-		/// <summary>
 		/// Leaving the bar straight from a button does not change the bar's IsMouseDirectlyOver, so
 		/// the buttons are hidden from here as well.
 		/// </summary>
@@ -337,6 +332,11 @@ namespace ACR.JR2K
 			ButtonBar_IsMouseDirectlyOverChanged(sender, new DependencyPropertyChangedEventArgs());
 		}
 
+		/// <summary>
+		/// The buttons are hidden, not collapsed, so the bar keeps its height and its transparent
+		/// background still takes the mouse. IsMouseOver stays true while the pointer is over a
+		/// child button, so the buttons do not vanish when moved onto.
+		/// </summary>
 		private void ButtonBar_IsMouseDirectlyOverChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
 			if (ButtonBar.IsMouseOver)

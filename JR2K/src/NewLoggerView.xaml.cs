@@ -376,8 +376,8 @@ namespace ACR.JR2K
                     // TimeSpan accepts hours above 23, so runs longer than a day need no day
                     // field.
                     TimeSpan spanToEnd = new TimeSpan(hh, mm, ss);
-                    // While running, the end is measured from the delayed start time. In any other
-                    // state it is measured from vm.StartTime.
+                    // While waiting for a delayed start, the end is measured from the delayed start
+                    // time. In any other state it is measured from vm.StartTime.
                     if (vm.LoggingState == ELoggingStates.DelayedStart)
                     {
                         DateTime dtEnd = vm.DelayStartTime + spanToEnd;
